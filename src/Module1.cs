@@ -48,7 +48,7 @@ internal partial class Module1
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe void* _getFiberPtrId();
 
-    [DllImport("", EntryPoint = "__exit_list_size_app_domain", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [DllImport("win32", EntryPoint = "_amsg_exit", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern void _amsg_exit(int code);
@@ -57,655 +57,663 @@ internal partial class Module1
     [SuppressUnmanagedCodeSecurity]
     public static extern void __security_init_cookie();
 
-    [DllImport("", EntryPoint = "__onexitbegin_app_domain", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+    [DllImport("win32", EntryPoint = "Sleep", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern void Sleep(uint milliseconds);
 
-    [DllImport("", EntryPoint = "DllMain", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
-    [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern void ThrowLoadException(string message, Exception innerException);
+    public static void ThrowLoadException(string message, Exception innerException)
+    {
+        throw new Exception(message, innerException);
+    }
 
-    [DllImport("", EntryPoint = "DllMain", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [DllImport("win32", EntryPoint = "ThrowLoadException", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern void ThrowLoadException(string message);
 
-    [DllImport("", EntryPoint = "DllMain", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [DllImport("win32", EntryPoint = "NativeCallback", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern void NativeCallback();
 
-    [DllImport("", EntryPoint = "_initterm", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
-    [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern void ThrowCleanupException(Exception innerException, Exception cleanupException);
+    public static void ThrowCleanupException(Exception innerException, Exception cleanupException)
+    {
+        throw new AggregateException("The module failed to load, and cleaning up after it failed too.",
+                                     Array.FindAll(new[] { innerException, cleanupException }, error => error != null));
+    }
 
-    [DllImport("", EntryPoint = "_initterm", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
-    [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern void RegisterUnloadHandler(EventHandler handler);
+    public static void RegisterUnloadHandler(EventHandler handler)
+    {
+        AppDomain.CurrentDomain.DomainUnload += handler;
+        AppDomain.CurrentDomain.ProcessExit += handler;
+    }
 
-    [DllImport("", EntryPoint = "_encode_pointer", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [DllImport("win32", EntryPoint = "_cexit", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern void _cexit();
 
-    [DllImport("", EntryPoint = "_encode_pointer", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [DllImport("win32", EntryPoint = "terminate", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern void terminate();
 
-    [DllImport("", EntryPoint = "_encode_pointer", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [DllImport("win32", EntryPoint = "_encode_pointer", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe void* _encode_pointer(void* pointer);
 
-    [DllImport("", EntryPoint = "_encode_pointer", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [DllImport("win32", EntryPoint = "_decode_pointer", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe void* _decode_pointer(void* pointer);
 
-    [DllImport("", EntryPoint = "_encode_pointer", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [DllImport("win32", EntryPoint = "_encoded_null", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe void* _encoded_null();
 
-    [DllImport("", EntryPoint = "_encode_pointer", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [DllImport("win32", EntryPoint = "FacetRelease", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe std.locale.facet* FacetRelease(std.locale.facet* facet);
 
-    [DllImport("", EntryPoint = "_encode_pointer", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [DllImport("win32", EntryPoint = "StringConstructCopy", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe std.ae* StringConstruct(std.ae* target, std.ae* source);
 
-    [DllImport("", EntryPoint = "_encode_pointer", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [DllImport("win32", EntryPoint = "StringDestroy", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe void StringDestroy(std.ae* target);
 
-    [DllImport("", EntryPoint = "_encode_pointer", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [DllImport("win32", EntryPoint = "StringCStr", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe sbyte* StringCStr(std.ae* text);
 
-    [DllImport("", EntryPoint = "_encode_pointer", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [DllImport("win32", EntryPoint = "new", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe void* @new(uint size);
 
-    [DllImport("", EntryPoint = "_encode_pointer", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [DllImport("win32", EntryPoint = "delete", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe void delete(void* pointer);
 
-    [DllImport("", EntryPoint = "_encode_pointer", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [DllImport("win32", EntryPoint = "DeleteArray", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe void DeleteArray(void* pointer);
 
-    [DllImport("", EntryPoint = "_encode_pointer", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [DllImport("win32", EntryPoint = "LockitAcquire", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern void LockitAcquire(int kind);
 
-    [DllImport("", EntryPoint = "_encode_pointer", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [DllImport("win32", EntryPoint = "LockitRelease", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern void LockitRelease(int kind);
 
-    [DllImport("", EntryPoint = "_encode_pointer", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [DllImport("win32", EntryPoint = "ExceptionConstructCopy", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe std.exception* ExceptionConstruct(std.exception* target, std.exception* source);
 
-    [DllImport("", EntryPoint = "_encode_pointer", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [DllImport("win32", EntryPoint = "ExceptionDestroy", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe void ExceptionDestroy(std.exception* target);
 
-    [DllImport("", EntryPoint = "_encode_pointer", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [DllImport("win32", EntryPoint = "abort", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern void abort();
 
-    [DllImport("", EntryPoint = "_encode_pointer", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [DllImport("win32", EntryPoint = "__FrameUnwindFilter", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe int __FrameUnwindFilter(_EXCEPTION_POINTERS* pointers);
 
-    [DllImport("", EntryPoint = "_encode_pointer", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [DllImport("win32", EntryPoint = "LogicErrorDestroy", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe void LogicErrorDestroy(std.dg* target);
 
-    [DllImport("", EntryPoint = "_encode_pointer", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [DllImport("win32", EntryPoint = "StringAssign", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe std.ae* StringAssign(std.ae* target, std.ae* source);
 
-    [DllImport("", EntryPoint = "_encode_pointer", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [DllImport("win32", EntryPoint = "StringSize", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe uint StringSize(std.ae* text);
 
-    [DllImport("", EntryPoint = "_encode_pointer", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [DllImport("win32", EntryPoint = "StringReserve", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe void StringReserve(std.ae* text, uint capacity);
 
-    [DllImport("", EntryPoint = "_encode_pointer", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [DllImport("win32", EntryPoint = "WStringConstructChars", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe std.dh* WStringConstruct(std.dh* target, char* text, uint length);
 
-    [DllImport("", EntryPoint = "_encode_pointer", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [DllImport("win32", EntryPoint = "IosFill", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe sbyte IosFill(std.ap* ios);
 
-    [DllImport("", EntryPoint = "_encode_pointer", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [DllImport("win32", EntryPoint = "IosFillSet", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe sbyte IosFill(std.ap* ios, sbyte fill);
 
-    [DllImport("", EntryPoint = "_encode_pointer", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [DllImport("win32", EntryPoint = "LogicErrorConstruct", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe std.dg* LogicErrorConstruct(std.dg* target, int first, int second);
 
-    [DllImport("", EntryPoint = "_encode_pointer", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [DllImport("win32", EntryPoint = "StreamBufPutN", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe int StreamBufPutN(std.aq* buffer, sbyte* text, int count);
 
-    [DllImport("", EntryPoint = "_encode_pointer", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [DllImport("win32", EntryPoint = "LogicErrorMessage", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe std.ae* LogicErrorMessage(std.dg* error, std.ae* result);
 
-    [DllImport("", EntryPoint = "_encode_pointer", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [DllImport("win32", EntryPoint = "OStreamWriteInt", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe std.ao* OStreamWriteInt(std.ao* stream, int value);
 
-    [DllImport("", EntryPoint = "_encode_pointer", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [DllImport("win32", EntryPoint = "OStreamWriteLong", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe std.ao* OStreamWriteLong(std.ao* stream, int value);
 
-    [DllImport("", EntryPoint = "_encode_pointer", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [DllImport("win32", EntryPoint = "memcpy", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe void* memcpy(void* destination, void* source, uint count);
 
-    [DllImport("", EntryPoint = "memcpy", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+    [DllImport("win32", EntryPoint = "VariantCopy", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe int VariantCopy(tagVARIANT* destination, tagVARIANT* source);
 
-    [DllImport("", EntryPoint = "memcpy", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+    [DllImport("win32", EntryPoint = "VariantInit", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe void VariantInit(tagVARIANT* variant);
 
-    [DllImport("", EntryPoint = "memcpy", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+    [DllImport("win32", EntryPoint = "InterlockedIncrement", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe int InterlockedIncrement(int* value);
 
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern void _com_issue_error(int hr);
+    public static void _com_issue_error(int hr)
+    {
+        Marshal.ThrowExceptionForHR(hr);
+    }
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [DllImport("win32", EntryPoint = "WStringConstructCopy", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe std.dh* WStringConstruct(std.dh* target, std.dh* source);
 
-    [DllImport("", EntryPoint = "_add", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [DllImport("win32", EntryPoint = "WStringDestroy", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe void WStringDestroy(std.dh* target);
 
-    [DllImport("", EntryPoint = "_add", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [DllImport("win32", EntryPoint = "StringAt", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe sbyte* StringAt(std.ae* text, uint position);
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [DllImport("win32", EntryPoint = "StringConstructEmpty", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe std.ae* StringConstruct(std.ae* target);
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+    [DllImport("win32", EntryPoint = "MultiByteToWideChar", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe int MultiByteToWideChar(uint codePage, uint flags, sbyte* multiByteText, int multiByteLength, char* wideText, int wideLength);
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+    [DllImport("win32", EntryPoint = "WideCharToMultiByte", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe int WideCharToMultiByte(uint codePage, uint flags, char* wideText, int wideLength, sbyte* multiByteText, int multiByteLength, sbyte* defaultChar, int* usedDefaultChar);
 
-    [DllImport("", EntryPoint = "_add", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [DllImport("win32", EntryPoint = "IosWidth", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe int IosWidth(std.ios_base* ios);
 
-    [DllImport("", EntryPoint = "_add", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [DllImport("win32", EntryPoint = "IosPrecision", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe int IosPrecision(std.ios_base* ios);
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [DllImport("win32", EntryPoint = "StreamBufLock", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe void StreamBufLock(std.aq* buffer);
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [DllImport("win32", EntryPoint = "IosTie", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe std.ao* IosTie(std.ap* ios);
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [DllImport("win32", EntryPoint = "IosGood", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     [return: MarshalAs(UnmanagedType.U1)]
     public static extern unsafe bool IosGood(std.ios_base* ios);
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [DllImport("win32", EntryPoint = "StreamBufUnlock", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe void StreamBufUnlock(std.aq* buffer);
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [DllImport("win32", EntryPoint = "UncaughtException", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     [return: MarshalAs(UnmanagedType.U1)]
     public static extern bool UncaughtException();
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [DllImport("win32", EntryPoint = "OStreamSuffix", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe void OStreamSuffix(std.ao* stream);
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [DllImport("win32", EntryPoint = "CompareInts", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     [return: MarshalAs(UnmanagedType.U1)]
     public static extern unsafe bool CompareInts(int* left, int* right);
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [DllImport("win32", EntryPoint = "StreamBufPutC", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe int StreamBufPutC(std.aq* buffer, sbyte value);
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [DllImport("win32", EntryPoint = "EndOfFile", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern int EndOfFile();
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [DllImport("win32", EntryPoint = "IosRdbuf", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe std.aq* IosRdbuf(std.ap* ios);
 
-    [DllImport("", EntryPoint = "_add", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [DllImport("win32", EntryPoint = "strlen", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe uint strlen(sbyte* text);
 
-    [DllImport("", EntryPoint = "_add", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [DllImport("win32", EntryPoint = "CharTraitsLength", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe uint CharTraitsLength(sbyte* text);
 
-    [DllImport("", EntryPoint = "_encoded_null", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [DllImport("win32", EntryPoint = "StringConstructCStr", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe std.ae* StringConstruct(std.ae* target, sbyte* text);
 
-    [DllImport("", EntryPoint = "_add", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [DllImport("win32", EntryPoint = "ExceptionWhat", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe sbyte* ExceptionWhat(std.exception* error);
 
-    [DllImport("", EntryPoint = "_add", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [DllImport("win32", EntryPoint = "__CxxUnregisterExceptionObject", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe void __CxxUnregisterExceptionObject(void* exceptionObject, int state);
 
-    [DllImport("", EntryPoint = "_encode_pointer", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [DllImport("win32", EntryPoint = "__CxxQueryExceptionSize", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern int __CxxQueryExceptionSize();
 
-    [DllImport("", EntryPoint = "__CxxUnregisterExceptionObject", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [DllImport("win32", EntryPoint = "__CxxDetectRethrow", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe int __CxxDetectRethrow(void* exceptionPointers);
 
-    [DllImport("", EntryPoint = "__CxxQueryExceptionSize", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [DllImport("win32", EntryPoint = "__CxxRegisterExceptionObject", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe int __CxxRegisterExceptionObject(void* exceptionPointers, void* storage);
 
-    [DllImport("", EntryPoint = "__CxxQueryExceptionSize", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [DllImport("win32", EntryPoint = "__CxxExceptionFilter", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe int __CxxExceptionFilter(void* exceptionPointers, void* type, int adjectives, void* buildObject);
 
-    [DllImport("", EntryPoint = "__CxxQueryExceptionSize", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [DllImport("win32", EntryPoint = "IosClear", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe void IosClear(std.ap* ios, int state, [MarshalAs(UnmanagedType.U1)] bool reraise);
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [DllImport("win32", EntryPoint = "OStreamFlush", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe std.ao* OStreamFlush(std.ao* stream);
 
-    [DllImport("", EntryPoint = "assign", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [DllImport("win32", EntryPoint = "strcpy", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe sbyte* strcpy(sbyte* destination, sbyte* source);
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [DllImport("win32", EntryPoint = "StringLength", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe uint StringLength(std.ae* text);
 
+    [DllImport("win32", EntryPoint = "NewArray", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe void* NewArray(uint size);
 
-    [DllImport("", EntryPoint = "_add", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [DllImport("win32", EntryPoint = "IosWidthSet", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe int IosWidth(std.ios_base* ios, int width);
 
-    [DllImport("", EntryPoint = "_add", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [DllImport("win32", EntryPoint = "IosPrecisionSet", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe int IosPrecision(std.ios_base* ios, int precision);
 
-    [DllImport("", EntryPoint = "_add", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [DllImport("win32", EntryPoint = "IosFlagsSet", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe int IosFlags(std.ios_base* ios, int flags);
 
-    [DllImport("", EntryPoint = "_encode_pointer", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [DllImport("win32", EntryPoint = "IosFlags", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe int IosFlags(std.ios_base* ios);
 
-    [DllImport("", EntryPoint = "_encode_pointer", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [DllImport("win32", EntryPoint = "strtol", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe int strtol(sbyte* text, sbyte** end, int radix);
 
-    [DllImport("", EntryPoint = "strtol", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+    [DllImport("win32", EntryPoint = "LeaveCriticalSection", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe void LeaveCriticalSection(_RTL_CRITICAL_SECTION* criticalSection);
 
-    [DllImport("", EntryPoint = "LeaveCriticalSection", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+    [DllImport("win32", EntryPoint = "EnterCriticalSection", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe void EnterCriticalSection(_RTL_CRITICAL_SECTION* criticalSection);
 
-    [DllImport("", EntryPoint = "EnterCriticalSection", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+    [DllImport("win32", EntryPoint = "DeleteCriticalSection", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe void DeleteCriticalSection(_RTL_CRITICAL_SECTION* criticalSection);
 
-    [DllImport("", EntryPoint = "DeleteCriticalSection", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+    [DllImport("win32", EntryPoint = "InitializeCriticalSection", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe void InitializeCriticalSection(_RTL_CRITICAL_SECTION* criticalSection);
 
-    [DllImport("", EntryPoint = "_encode_pointer", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [DllImport("win32", EntryPoint = "FileBufOpen", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe std.ex* FileBufOpen(std.ex* file, sbyte* fileName, int mode, int protection, int flags);
 
-    [DllImport("", EntryPoint = "_encode_pointer", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [DllImport("win32", EntryPoint = "FileBufIsOpen", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     [return: MarshalAs(UnmanagedType.U1)]
     public static extern unsafe bool FileBufIsOpen(std.ex* file);
 
-    [DllImport("", EntryPoint = "_encoded_null", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [DllImport("win32", EntryPoint = "FileBufClose", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe void FileBufClose(std.ex* file);
 
-    [DllImport("", EntryPoint = "_encoded_null", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [DllImport("win32", EntryPoint = "OStreamWriteUInt", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe std.ao* OStreamWriteUInt(std.ao* stream, uint value);
 
-    [DllImport("", EntryPoint = "_encoded_null", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [DllImport("win32", EntryPoint = "StringEquals", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     [return: MarshalAs(UnmanagedType.U1)]
     public static extern unsafe bool StringEquals(std.ae* left, std.ae* right);
 
-    [DllImport("", EntryPoint = "_encoded_null", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [DllImport("win32", EntryPoint = "_invalid_parameter_noinfo", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern void _invalid_parameter_noinfo();
 
-    [DllImport("", EntryPoint = "_invalid_parameter_noinfo", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [DllImport("win32", EntryPoint = "FileBufDestroy", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe void FileBufDestroy(std.ex* file);
 
-    [DllImport("", EntryPoint = "_invalid_parameter_noinfo", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [DllImport("win32", EntryPoint = "StringConcat", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe std.ae* StringConcat(std.ae* result, std.ae* left, std.ae* right);
 
-    [DllImport("", EntryPoint = "_invalid_parameter_noinfo", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [DllImport("win32", EntryPoint = "OStreamWriteString", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe std.ao* OStreamWriteString(std.ao* stream, std.ae* text);
 
-    [DllImport("", EntryPoint = "_invalid_parameter_noinfo", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [DllImport("win32", EntryPoint = "ExceptionConstructEmpty", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe std.exception* ExceptionConstruct(std.exception* target);
 
-    [DllImport("", EntryPoint = "_invalid_parameter_noinfo", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [DllImport("win32", EntryPoint = "ExceptionConstructMessage", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe std.exception* ExceptionConstruct(std.exception* target, sbyte** message);
 
-    [DllImport("", EntryPoint = "_invalid_parameter_noinfo", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+    [DllImport("win32", EntryPoint = "_CxxThrowException", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe void _CxxThrowException(void* exceptionObject, _s__ThrowInfo* throwInfo);
 
-    [DllImport("", EntryPoint = "_invalid_parameter_noinfo", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [DllImport("win32", EntryPoint = "WStringAssign", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe std.dh* WStringAssign(std.dh* target, std.dh* source);
 
-    [DllImport("", EntryPoint = "_invalid_parameter_noinfo", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [DllImport("win32", EntryPoint = "fclose", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe int fclose(_iobuf* file);
 
-    [DllImport("", EntryPoint = "fclose", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [DllImport("win32", EntryPoint = "_wfopen", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe _iobuf* _wfopen(char* fileName, char* mode);
 
-    [DllImport("", EntryPoint = "_wfopen", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [DllImport("win32", EntryPoint = "WStringCStr", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe char* WStringCStr(std.dh* text);
 
-    [DllImport("", EntryPoint = "_wfopen", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+    [DllImport("win32", EntryPoint = "DeleteFileW", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe int DeleteFileW(char* fileName);
 
-    [DllImport("", EntryPoint = "_wfopen", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [DllImport("win32", EntryPoint = "WStringConstructEmpty", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe std.dh* WStringConstruct(std.dh* target);
 
-    [DllImport("", EntryPoint = "_wfopen", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [DllImport("win32", EntryPoint = "StringConstructChars", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe std.ae* StringConstruct(std.ae* target, sbyte* text, uint length);
 
-    [DllImport("", EntryPoint = "_wfopen", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [DllImport("win32", EntryPoint = "StringElementAt", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe sbyte* StringElementAt(std.ae* text, uint position);
 
-    [DllImport("", EntryPoint = "_wfopen", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [DllImport("win32", EntryPoint = "StringFind", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe uint StringFind(std.ae* text, sbyte* value, uint start);
 
-    [DllImport("", EntryPoint = "_wfopen", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [DllImport("win32", EntryPoint = "StringSubstr", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe std.ae* StringSubstr(std.ae* text, std.ae* result, uint start, uint count);
 
-    [DllImport("", EntryPoint = "_wfopen", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [DllImport("win32", EntryPoint = "StringErase", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe void StringErase(std.ae* text, uint start);
 
-    [DllImport("", EntryPoint = "_wfopen", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [DllImport("win32", EntryPoint = "StringAssignChars", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe std.ae* StringAssignChars(std.ae* text, uint count, sbyte value);
 
-    [DllImport("", EntryPoint = "_wfopen", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [DllImport("win32", EntryPoint = "StringConcatCStr", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe std.ae* StringConcat(std.ae* result, std.ae* left, sbyte* right);
 
-    [DllImport("", EntryPoint = "_wfopen", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+    [DllImport("win32", EntryPoint = "LocalFree", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe void* LocalFree(void* memory);
 
-    [DllImport("", EntryPoint = "_wfopen", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+    [DllImport("win32", EntryPoint = "FormatMessageA", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe uint FormatMessageA(uint flags, void* source, uint messageId, uint languageId, sbyte* buffer, uint size, sbyte** arguments);
 
-    [DllImport("", EntryPoint = "_wfopen", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+    [DllImport("win32", EntryPoint = "GetLastError", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern uint GetLastError();
 
-    [DllImport("", EntryPoint = "_wfopen", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [DllImport("win32", EntryPoint = "CharAllocatorMaxSize", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe uint CharAllocatorMaxSize(std.az* allocator);
 
-    [DllImport("", EntryPoint = "_add", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [DllImport("win32", EntryPoint = "CharAllocatorAllocate", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe sbyte* CharAllocatorAllocate(std.az* allocator, uint count);
 
-    [DllImport("", EntryPoint = "_add", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [DllImport("win32", EntryPoint = "CharAllocatorRebind", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe std.bb* CharAllocatorRebind(std.bb* target, std.az* source);
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [DllImport("win32", EntryPoint = "CharAllocatorConstruct", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe std.az* CharAllocatorConstruct(std.az* allocator);
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+    [DllImport("win32", EntryPoint = "FindClose", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe int FindClose(void* findHandle);
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+    [DllImport("win32", EntryPoint = "FindFirstFileA", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe void* FindFirstFileA(sbyte* fileName, _WIN32_FIND_DATAA* findData);
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+    [DllImport("win32", EntryPoint = "GetModuleFileNameA", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe uint GetModuleFileNameA(HINSTANCE__* module, sbyte* fileName, uint size);
 
-    [DllImport("", EntryPoint = "_encode_pointer", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [DllImport("win32", EntryPoint = "CharAllocatorDeallocate", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe void CharAllocatorDeallocate(std.az* allocator, sbyte* pointer, uint count);
 
-    [DllImport("", EntryPoint = "_encode_pointer", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [DllImport("win32", EntryPoint = "StringTidy", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe void StringTidy(std.ae* text, [MarshalAs(UnmanagedType.U1)] bool built, uint newSize);
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+    [DllImport("win32", EntryPoint = "GetFullPathNameA", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe uint GetFullPathNameA(sbyte* fileName, uint bufferLength, sbyte* buffer, sbyte** filePart);
 
-    [DllImport("", EntryPoint = "_encode_pointer", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [DllImport("win32", EntryPoint = "StringClear", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe void StringClear(std.ae* text);
 
-    [DllImport("", EntryPoint = "_encode_pointer", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+    [DllImport("win32", EntryPoint = "ReleaseMutex", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe int ReleaseMutex(void* mutexHandle);
 
-    [DllImport("", EntryPoint = "_encode_pointer", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+    [DllImport("win32", EntryPoint = "WaitForSingleObject", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe uint WaitForSingleObject(void* handle, uint milliseconds);
 
-    [DllImport("", EntryPoint = "_encode_pointer", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+    [DllImport("win32", EntryPoint = "CloseHandle", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe int CloseHandle(void* handle);
 
-    [DllImport("", EntryPoint = "_encode_pointer", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+    [DllImport("win32", EntryPoint = "CreateMutexA", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe void* CreateMutexA(_SECURITY_ATTRIBUTES* attributes, int initialOwner, sbyte* name);
 
-    [DllImport("", EntryPoint = "_encode_pointer", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+    [DllImport("win32", EntryPoint = "DuplicateHandle", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe int DuplicateHandle(void* sourceProcess, void* sourceHandle, void* targetProcess, void** targetHandle, uint desiredAccess, int inheritHandle, uint options);
 
-    [DllImport("", EntryPoint = "_encode_pointer", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+    [DllImport("win32", EntryPoint = "GetCurrentProcess", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe void* GetCurrentProcess();
 
-    [DllImport("", EntryPoint = "_encode_pointer", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+    [DllImport("win32", EntryPoint = "QueryPerformanceCounter", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe int QueryPerformanceCounter(_LARGE_INTEGER* counter);
 
-    [DllImport("", EntryPoint = "_encode_pointer", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+    [DllImport("win32", EntryPoint = "QueryPerformanceFrequency", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe int QueryPerformanceFrequency(_LARGE_INTEGER* frequency);
 
-    [DllImport("", EntryPoint = "_encode_pointer", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [DllImport("win32", EntryPoint = "NodeAssign", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe std.ek* NodeAssign(std.ek* target, std.ek* source);
@@ -1091,8 +1099,8 @@ internal partial class Module1
     }
 
     /// <summary>
-    /// Allocates room for the exit list: 128 bytes is 32 entries of 4-byte function pointers. The
-    /// pointers are stored encoded and must be decoded before use.
+    /// Allocates room for the exit list: 32 entries of full function pointers, which in a 64-bit
+    /// process is more than 128 bytes. The pointers are stored encoded and must be decoded before use.
     /// </summary>
     [DebuggerStepThrough]
     internal static unsafe int _initatexit_m()
@@ -1100,7 +1108,7 @@ internal partial class Module1
         int result = 0;
         if (InitializeLock())
         {
-            IntPtr memory = Marshal.AllocHGlobal(128);
+            IntPtr memory = Marshal.AllocHGlobal(32 * sizeof(delegate*<void>));
             ia = (delegate*<void>*)_encode_pointer(memory.ToPointer());
             ib = ia;
             hz = 32u;
@@ -1119,7 +1127,7 @@ internal partial class Module1
     {
         if (InitializeLock())
         {
-            IntPtr memory = Marshal.AllocHGlobal(128);
+            IntPtr memory = Marshal.AllocHGlobal(32 * sizeof(delegate*<void>));
             __onexitbegin_app_domain = (delegate*<void>*)_encode_pointer(memory.ToPointer());
             __onexitend_app_domain = __onexitbegin_app_domain;
             __exit_list_size_app_domain = 32u;

@@ -1,0 +1,11 @@
+internal partial class Module1
+{
+    /// <summary>
+    /// The SCC context's destructor: releases the HgScc its auto_handle at +0 holds.
+    /// </summary>
+    internal static unsafe void yr(SccContext* context)
+    {
+        AutoHandleReset((msclr.dw*)context, null);
+        HandleRootDestroy((dx*)context);
+    }
+}
