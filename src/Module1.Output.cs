@@ -23,11 +23,11 @@ internal partial class Module1
     internal static unsafe std.ao* zl(std.ao* @out, sbyte* text)
     {
         std.ap* ios = (std.ap*)@out;
+        if (!IosGood((std.ios_base*)ios))
+            return @out;
         int length = (int)CharTraitsLength(text);
         int padding = IosWidth((std.ios_base*)ios) <= length ? 0 : IosWidth((std.ios_base*)ios) - length;
         int state = 0;
-        if (!IosGood((std.ios_base*)ios))
-            return @out;
         std.aq* buffer = IosRdbuf(ios);
         if ((IosFlags((std.ios_base*)ios) & 0x1C0) != 0x40)
         {
