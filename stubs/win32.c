@@ -184,8 +184,6 @@ int MultiByteToWideChar(uint32_t codePage, uint32_t flags, const char *text, int
 {
     if (codePage != 3 || length == 0)
         return 0;
-    if (length < 0)
-        length = (int)strlen(text) + 1;
     if (wideLength == 0)
         return length;
     if (wideLength < length)
@@ -245,8 +243,6 @@ filebuf *FileBufOpen(filebuf *buffer, const char *fileName, int mode, int protec
     }
     return buffer;
 }
-
-bool FileBufIsOpen(filebuf *buffer) { return buffer->file != NULL; }
 
 void FileBufClose(filebuf *buffer)
 {
@@ -360,10 +356,6 @@ void *CreateMutexA(void *attributes, int initialOwner, const char *name)
         pthread_mutex_init(&object->lock, NULL);
         pthread_cond_init(&object->released, NULL);
         object->name = name != NULL ? strdup(name) : NULL;
-        if (initialOwner) {
-            object->owner = pthread_self();
-            object->count = 1;
-        }
     }
     void *handle = open_handle(object);
     pthread_mutex_unlock(&handles_lock);
@@ -445,8 +437,6 @@ int DuplicateHandle(void *sourceProcess, void *sourceHandle, void *targetProcess
     if (handle == NULL)
         return 0;
     *targetHandle = (uint32_t)(uintptr_t)handle;
-    if (options & 1) /* DUPLICATE_CLOSE_SOURCE */
-        CloseHandle(sourceHandle);
     return 1;
 }
 

@@ -8,8 +8,9 @@ public unsafe class OutputTests
     private const int Left = 0x40;
     private const int AdjustField = 0x1C0;
 
-    private static std.ao* OpenStream(string path, std.ex** file)
+    private static std.ao* OpenStream(out string path, std.ex** file)
     {
+        path = Path.GetTempFileName();
         *file = Module1.FileBufConstruct((std.ex*)Module1.@new((uint)sizeof(std.ex)));
         std.ae* name = Native.NewString(path);
         Assert.True(Module1.FileBufOpen(*file, Module1.StringCStr(name), Out, 0x40, 0) != null);
@@ -23,6 +24,14 @@ public unsafe class OutputTests
         Module1.delete(stream);
         Module1.FileBufDestroy(file);
         Module1.delete(file);
+    }
+
+    private static string CloseAndRead(std.ao* stream, std.ex* file, string path)
+    {
+        Close(stream, file);
+        string text = File.ReadAllText(path);
+        File.Delete(path);
+        return text;
     }
 
     /// <summary>
@@ -50,27 +59,23 @@ public unsafe class OutputTests
     [Fact]
     public void FormattedOutputReachesTheFilePadded()
     {
-        string path = Path.GetTempFileName();
         std.ex* file;
-        std.ao* stream = OpenStream(path, &file);
+        std.ao* stream = OpenStream(out string path, &file);
         std.ae* format = Native.NewString("a%%b%d tail\n");
         std.ae* escape = Native.NewString("\\*");
         WriteFormatted(stream, format, Module1.StringCStr(escape), 0, "42");
         WriteFormatted(stream, format, Module1.StringCStr(escape), Left, "42");
         Assert.Equal(0, Module1.IosWidth((std.ios_base*)stream));
-        Close(stream, file);
         Native.DeleteString(format);
         Native.DeleteString(escape);
-        Assert.Equal("a%b***42 tail\na%b42*** tail\n", File.ReadAllText(path));
-        File.Delete(path);
+        Assert.Equal("a%b***42 tail\na%b42*** tail\n", CloseAndRead(stream, file, path));
     }
 
     [Fact]
     public void MarkersAtTheEdgesOfASegment()
     {
-        string path = Path.GetTempFileName();
         std.ex* file;
-        std.ao* stream = OpenStream(path, &file);
+        std.ao* stream = OpenStream(out string path, &file);
         std.ae* leading = Native.NewString("%s");
         std.ae* trailing = Native.NewString("50%");
         CharBuf buffer;
@@ -80,11 +85,9 @@ public unsafe class OutputTests
         Module1.CharBufConstruct(&buffer, trailing);
         Assert.True(Module1.outToFirstMarker(stream, Module1.CharBufGet(&buffer)) == null);
         Module1.CharBufDestroy(&buffer);
-        Close(stream, file);
         Native.DeleteString(leading);
         Native.DeleteString(trailing);
-        Assert.Equal("50%", File.ReadAllText(path));
-        File.Delete(path);
+        Assert.Equal("50%", CloseAndRead(stream, file, path));
     }
 
     [Fact]
