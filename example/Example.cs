@@ -5,6 +5,9 @@ using System.Runtime.InteropServices;
 // argument as its key, and writes the distinct items under a named mutex.
 internal static class Example
 {
+    [DllImport("libc")]
+    private static extern long lseek(int descriptor, long offset, int whence);
+
     private static unsafe std.ae* NewString(string value)
     {
         IntPtr text = Marshal.StringToHGlobalAnsi(value);
@@ -61,6 +64,9 @@ internal static class Example
         }
 
         Module1.OStreamFlush(stream);
+        // Standard output's own offset stays before what the stream appended: when it is a file, a
+        // later writer sharing it would write over the items, so it moves to the end (2, SEEK_END).
+        lseek(1, 0, 2);
 
         DeleteString(total);
         DeleteString(format);
