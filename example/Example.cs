@@ -67,6 +67,8 @@ internal static class Example
         // Standard output's own offset stays before what the stream appended: when it is a file, a
         // later writer sharing it would write over the items, so it moves to the end (2, SEEK_END).
         lseek(1, 0, 2);
+        // A stream that went bad lost items: the run failed.
+        int status = Module1.IosGood((std.ios_base*)stream) ? 0 : 1;
 
         DeleteString(total);
         DeleteString(format);
@@ -80,6 +82,6 @@ internal static class Example
         Module1.delete(mutex);
         Module1.MsSccPrjDestroy(project);
         Module1.delete(project);
-        return 0;
+        return status;
     }
 }

@@ -172,7 +172,8 @@ internal partial class Module1
 
     /// <summary>
     /// Runs an exit list newest first, each entry once, then frees the list and drops the lock
-    /// reference its _initatexit took. A list with no size was never made or is already gone.
+    /// reference its _initatexit took, even when an entry throws. A list with no size was never
+    /// made or is already gone.
     /// </summary>
     internal static unsafe void RunExitList(ref delegate*<void>* encodedBegin, ref delegate*<void>* encodedEnd, ref uint size)
     {
@@ -180,21 +181,26 @@ internal partial class Module1
             return;
         delegate*<void>* begin = (delegate*<void>*)_decode_pointer(encodedBegin);
         delegate*<void>* end = (delegate*<void>*)_decode_pointer(encodedEnd);
-        while (--end >= begin)
+        try
         {
-            if ((void*)*end != _encoded_null())
+            while (--end >= begin)
             {
-                delegate*<void> function = (delegate*<void>)_decode_pointer(*end);
-                *end = (delegate*<void>)_encoded_null();
-                function();
+                if ((void*)*end != _encoded_null())
+                {
+                    delegate*<void> function = (delegate*<void>)_decode_pointer(*end);
+                    *end = (delegate*<void>)_encoded_null();
+                    function();
+                }
             }
         }
-
-        Marshal.FreeHGlobal(new IntPtr(begin));
-        encodedBegin = null;
-        encodedEnd = null;
-        size = 0u;
-        DropLockReference();
+        finally
+        {
+            Marshal.FreeHGlobal(new IntPtr(begin));
+            encodedBegin = null;
+            encodedEnd = null;
+            size = 0u;
+            DropLockReference();
+        }
     }
 
     internal static unsafe void vp()

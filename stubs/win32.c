@@ -6,12 +6,14 @@
  * are small numbers. strlen, strcpy and abort are libc's own.
  */
 #define _GNU_SOURCE
+#include <fcntl.h>
 #include <pthread.h>
 #include <stdbool.h>
 #include <stdint.h>
 #include <stdio.h>
 #include <stdlib.h>
 #include <string.h>
+#include <sys/file.h>
 #include <sys/mman.h>
 #include <time.h>
 #include <unistd.h>
@@ -313,12 +315,13 @@ char IosFillSet(ostream *ios, char fill)
 }
 
 /* Mutexes: kernel objects behind small handle numbers; a name gives the same mutex while any
-   handle to it is open. */
+   handle to it is open, and to other processes through a lock file held while it is owned. An
+   empty name is no name. */
 typedef struct mutex {
     pthread_mutex_t lock;
     pthread_cond_t released;
     pthread_t owner;
-    int count, handles;
+    int count, handles, file;
     char *name;
 } mutex;
 
@@ -348,18 +351,44 @@ void *CreateMutexA(void *attributes, int initialOwner, const char *name)
 {
     pthread_mutex_lock(&handles_lock);
     mutex *object = NULL;
-    for (int index = 1; name != NULL && object == NULL && index < HANDLES; index++)
+    bool named = name != NULL && *name != 0;
+    for (int index = 1; named && object == NULL && index < HANDLES; index++)
         if (handles[index] != NULL && handles[index]->name != NULL && strcmp(handles[index]->name, name) == 0)
             object = handles[index];
+    int file = -1;
+    if (object == NULL && named) {
+        char path[4096];
+        snprintf(path, sizeof path, "/tmp/win32-mutex-%s", name);
+        for (char *slash = strchr(path + 5, '/'); slash != NULL; slash = strchr(slash, '/'))
+            *slash = '\\';
+        if ((file = open(path, O_RDWR | O_CREAT | O_CLOEXEC, 0666)) < 0) {
+            pthread_mutex_unlock(&handles_lock);
+            return NULL;
+        }
+    }
     if (object == NULL) {
         object = calloc(1, sizeof(mutex));
         pthread_mutex_init(&object->lock, NULL);
         pthread_cond_init(&object->released, NULL);
-        object->name = name != NULL ? strdup(name) : NULL;
+        object->file = file;
+        object->name = named ? strdup(name) : NULL;
     }
     void *handle = open_handle(object);
     pthread_mutex_unlock(&handles_lock);
     return handle;
+}
+
+/* Another process's owner holds the lock file: poll it until the deadline. */
+static bool lock_file(int file, uint32_t milliseconds, struct timespec *deadline)
+{
+    struct timespec now, pause = {0, 1000000};
+    while (flock(file, LOCK_EX | LOCK_NB) != 0) {
+        clock_gettime(CLOCK_REALTIME, &now);
+        if (milliseconds != 0xFFFFFFFFu && (now.tv_sec > deadline->tv_sec || (now.tv_sec == deadline->tv_sec && now.tv_nsec >= deadline->tv_nsec)))
+            return false;
+        nanosleep(&pause, NULL);
+    }
+    return true;
 }
 
 uint32_t WaitForSingleObject(void *handle, uint32_t milliseconds)
@@ -385,11 +414,19 @@ uint32_t WaitForSingleObject(void *handle, uint32_t milliseconds)
         else if (pthread_cond_timedwait(&object->released, &object->lock, &deadline) != 0)
             result = 0x102; /* WAIT_TIMEOUT */
     }
+    bool first = result == 0 && object->count == 0;
     if (result == 0) {
         object->owner = pthread_self();
         object->count++;
     }
     pthread_mutex_unlock(&object->lock);
+    if (first && object->file >= 0 && !lock_file(object->file, milliseconds, &deadline)) {
+        pthread_mutex_lock(&object->lock);
+        object->count = 0;
+        pthread_cond_broadcast(&object->released);
+        pthread_mutex_unlock(&object->lock);
+        result = 0x102;
+    }
     return result;
 }
 
@@ -402,8 +439,11 @@ int ReleaseMutex(void *handle)
         return 0;
     pthread_mutex_lock(&object->lock);
     int owned = object->count > 0 && pthread_equal(object->owner, pthread_self());
-    if (owned && --object->count == 0)
+    if (owned && --object->count == 0) {
+        if (object->file >= 0)
+            flock(object->file, LOCK_UN);
         pthread_cond_broadcast(&object->released);
+    }
     pthread_mutex_unlock(&object->lock);
     return owned;
 }
@@ -417,6 +457,8 @@ int CloseHandle(void *handle)
         if (--object->handles == 0) {
             pthread_mutex_destroy(&object->lock);
             pthread_cond_destroy(&object->released);
+            if (object->file >= 0)
+                close(object->file);
             free(object->name);
             free(object);
         }

@@ -109,6 +109,8 @@ public unsafe class StartTests
         Assert.Same(inner, cleanupError.InnerExceptions[0]);
         Assert.Equal("cleanup failed", cleanupError.InnerExceptions[1].Message);
         Module1.OnDomainExit(null);
+        // The failed list was freed all the same, and dropped its lock reference.
+        Assert.False(Module1.IsLockInitialized());
         Native.Restart();
     }
 

@@ -45,6 +45,11 @@ public unsafe class SyncTests
         Assert.False(Module1.MutexUnlock(mutex));
         Module1.delete(locker);
         DeleteMutex(mutex);
+        // An empty name is no name: each such mutex is its own.
+        Zz.Mutex* unnamed = NewMutex("");
+        Assert.True(Module1.MutexLock(unnamed, 0u));
+        Assert.True(LockedElsewhere(""));
+        DeleteMutex(unnamed);
     }
 
     [Fact]
