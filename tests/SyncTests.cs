@@ -1,3 +1,5 @@
+using System.Diagnostics;
+using System.IO;
 using System.Threading;
 using Xunit;
 
@@ -50,6 +52,29 @@ public unsafe class SyncTests
         Assert.True(Module1.MutexLock(unnamed, 0u));
         Assert.True(LockedElsewhere(""));
         DeleteMutex(unnamed);
+    }
+
+    [Fact]
+    public void TheExampleWaitsForItsNamedMutexHeldElsewhereAndKeepsItsItems()
+    {
+        Zz.Mutex* mutex = NewMutex("Example.Output");
+        Assert.True(Module1.MutexLock(mutex, 0u));
+        string path = Path.GetTempFileName();
+        string example = Path.Combine(Path.GetDirectoryName(typeof(SyncTests).Assembly.Location), "Example.exe");
+        // A script runs it with its output in a file, and writes there after it.
+        Process process = Process.Start(new ProcessStartInfo("sh", $"-c \"exec > '{path}'; mono '{example}' one two one; echo next\"") { UseShellExecute = false });
+        try
+        {
+            Assert.False(process.WaitForExit(1000));
+        }
+        finally
+        {
+            DeleteMutex(mutex);
+        }
+
+        process.WaitForExit();
+        Assert.Equal("count: 2\none\ntwo\nnext\n", File.ReadAllText(path));
+        File.Delete(path);
     }
 
     [Fact]
