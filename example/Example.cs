@@ -58,7 +58,7 @@ internal static class Example
             CharBuf buffer;
             Module1.CharBufConstruct(&buffer, format);
             sbyte* next = Module1.outToFirstMarker(stream, Module1.CharBufGet(&buffer));
-            Module1.zl(stream, Module1.StringCStr((std.ae*)((byte*)Module1.ItemVectorAt(Module1.MsSccPrjItems(project), index) + 56)));
+            Module1.OStreamWriteCStr(stream, Module1.StringCStr((std.ae*)((byte*)Module1.ItemVectorAt(Module1.MsSccPrjItems(project), index) + 56)));
             Module1.outRemaining(stream, next + 1);
             Module1.CharBufDestroy(&buffer);
         }

@@ -3,7 +3,7 @@ internal partial class Module1
     /// <summary>
     /// The SCC context's destructor: releases the HgScc its auto_handle at +0 holds.
     /// </summary>
-    internal static unsafe void yr(SccContext* context)
+    internal static unsafe void SccContextDestroy(SccContext* context)
     {
         AutoHandleReset((msclr.dw*)context, null);
         HandleRootDestroy((dx*)context);

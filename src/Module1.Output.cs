@@ -20,7 +20,7 @@ internal partial class Module1
     /// left unless the adjust field (0x1C0) says left (0x40). A buffer that takes less than it is
     /// given sets badbit (4). A stream that is not good gets nothing.
     /// </summary>
-    internal static unsafe std.ao* zl(std.ao* @out, sbyte* text)
+    internal static unsafe std.ao* OStreamWriteCStr(std.ao* @out, sbyte* text)
     {
         std.ap* ios = (std.ap*)@out;
         if (!IosGood((std.ios_base*)ios))
@@ -52,12 +52,12 @@ internal partial class Module1
         return @out;
     }
 
-    internal static unsafe void agj(std.ae* text)
+    internal static unsafe void LogWrite(std.ae* text)
     {
         Console.Write(ToClrString(text));
     }
 
-    internal static unsafe void agk(std.ae* text)
+    internal static unsafe void LogWriteLine(std.ae* text)
     {
         Console.WriteLine(ToClrString(text));
     }

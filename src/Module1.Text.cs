@@ -3,7 +3,7 @@ internal partial class Module1
     /// <summary>
     /// Converts count ANSI bytes, embedded terminators included, to a CLR string.
     /// </summary>
-    internal static unsafe string ya(sbyte* text, uint count)
+    internal static unsafe string MarshalChars(sbyte* text, uint count)
     {
         uint size = GetWideCharBufferSize(text, count);
         std.du buffer;

@@ -1331,7 +1331,7 @@ internal partial class Module1
                 str++;
             if (*str == 0)
             {
-                zl(@out, segment);
+                OStreamWriteCStr(@out, segment);
                 return null;
             }
 
@@ -1340,7 +1340,7 @@ internal partial class Module1
             // plain text with the rest of the segment.
             if (*str == 0)
             {
-                zl(@out, segment);
+                OStreamWriteCStr(@out, segment);
                 return null;
             }
 
@@ -1350,7 +1350,7 @@ internal partial class Module1
             if (*str == '%')
             {
                 *str = 0;
-                zl(@out, segment);
+                OStreamWriteCStr(@out, segment);
                 str++;
                 segment = str;
             }
@@ -1361,7 +1361,7 @@ internal partial class Module1
                 if (str > segment + 1)
                 {
                     *(str - 1) = 0;
-                    zl(@out, segment);
+                    OStreamWriteCStr(@out, segment);
                 }
 
                 return str;
@@ -1427,17 +1427,17 @@ internal partial class Module1
     internal static unsafe void outRemaining(std.ao* @out, sbyte* next)
     {
         if (next != null)
-            zl(@out, next);
+            OStreamWriteCStr(@out, next);
     }
 
     internal static unsafe void LogWriteT(std.ae* text)
     {
-        agj(text);
+        LogWrite(text);
     }
 
     internal static unsafe void LogWriteLineT(std.ae* text)
     {
-        agk(text);
+        LogWriteLine(text);
     }
 
     /// <summary>
@@ -1484,7 +1484,7 @@ internal partial class Module1
         sbyte* text = *source;
         if (text == null)
             return null;
-        return ya(text, strlen(text));
+        return MarshalChars(text, strlen(text));
     }
 
     internal static unsafe string MarshalCStringReference(sbyte** source)
@@ -1497,7 +1497,7 @@ internal partial class Module1
     /// </summary>
     internal static unsafe string MarshalStdString(std.ae* source)
     {
-        return ya(StringCStr(source), StringSize(source));
+        return MarshalChars(StringCStr(source), StringSize(source));
     }
 
     internal static void CheckHResult(int hr)
@@ -1554,7 +1554,7 @@ internal partial class Module1
 
     internal static unsafe void* SccContextDelete(SccContext* context, uint flags)
     {
-        yr(context);
+        SccContextDestroy(context);
         if ((flags & 1u) != 0u)
             delete((void*)context);
         return (void*)context;

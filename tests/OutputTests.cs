@@ -50,7 +50,7 @@ public unsafe class OutputTests
         Module1.IosFlags((std.ios_base*)stream, flags);
         Module1.IosWidth((std.ios_base*)stream, 5);
         std.ae* text = Native.NewString(argument);
-        Module1.zl(stream, Module1.StringCStr(text));
+        Module1.OStreamWriteCStr(stream, Module1.StringCStr(text));
         Native.DeleteString(text);
         Module1.outRemaining(stream, next + 1);
         Module1.CharBufDestroy(&buffer);
@@ -111,7 +111,7 @@ public unsafe class OutputTests
         std.ao* stream = Module1.OStreamConstruct((std.ao*)Module1.@new((uint)sizeof(std.ao)), (std.aq*)file);
         std.ae* text = Native.NewString("lost");
         Module1.IosWidth((std.ios_base*)stream, 9);
-        Module1.zl(stream, Module1.StringCStr(text));
+        Module1.OStreamWriteCStr(stream, Module1.StringCStr(text));
         Assert.False(Module1.IosGood((std.ios_base*)stream));
         Native.DeleteString(text);
         Close(stream, file);
