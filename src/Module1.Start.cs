@@ -14,31 +14,31 @@ internal partial class Module1
     internal static __enative_startup_state __native_startup_state;
 
     [FixedAddressValueType]
-    internal static int hm;
+    internal static int moduleCount;
 
     [FixedAddressValueType]
-    internal static bool hj;
+    internal static bool perProcessInitialized;
 
     [FixedAddressValueType]
-    internal static bool hv;
+    internal static bool nativeExitPending;
 
     [FixedAddressValueType]
-    internal static bool hl;
+    internal static bool nativeInitialized;
 
     [FixedAddressValueType]
-    internal static bool hk;
+    internal static bool initializedInDefaultDomain;
 
     [FixedAddressValueType]
-    internal static uint hz;
+    internal static uint __exit_list_size;
 
     [FixedAddressValueType]
-    internal static unsafe delegate*<void>* ia;
+    internal static unsafe delegate*<void>* __onexitbegin_m;
 
     [FixedAddressValueType]
-    internal static unsafe delegate*<void>* ib;
+    internal static unsafe delegate*<void>* __onexitend_m;
 
     [FixedAddressValueType]
-    internal static unsafe std._Fac_node* ka;
+    internal static unsafe std._Fac_node* _Fac_head;
 
     /// <summary>
     /// The module's start: the runtime runs it on first use of the module.
@@ -61,7 +61,7 @@ internal partial class Module1
     /// The module has per-process start-up work: its process exit list.
     /// </summary>
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static bool uu()
+    internal static bool HasPerProcessInitialization()
     {
         return true;
     }
@@ -70,19 +70,19 @@ internal partial class Module1
     /// The module has native start-up work: its native start-up state.
     /// </summary>
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static bool uv()
+    internal static bool HasNativeInitialization()
     {
         return true;
     }
 
-    internal static unsafe void uy()
+    internal static unsafe void CallInDefaultDomain()
     {
         // This process has the one appdomain, the default one, so the callback runs here.
         DomainCallbackNoOp(null);
-        hk = true;
+        initializedInDefaultDomain = true;
     }
 
-    internal static unsafe void vm(d.LanguageSupport* languageSupport)
+    internal static unsafe void RunInitializationSteps(d.LanguageSupport* languageSupport)
     {
         GcRootSet((g*)languageSupport, "The C++ module failed to load during vtable initialization.\n");
         vtablesState = d.Progress.State.Started;
@@ -99,18 +99,18 @@ internal partial class Module1
         {
             __native_startup_state = __enative_startup_state.__initializing;
             __native_startup_state = __enative_startup_state.__initialized;
-            hv = true;
-            hl = true;
+            nativeExitPending = true;
+            nativeInitialized = true;
         }
 
         initializationState = d.Progress.State.Completed;
 
         GcRootSet((g*)languageSupport, "The C++ module failed to load during process initialization.\n");
         perProcessState = d.Progress.State.Started;
-        if (!hj)
+        if (!perProcessInitialized)
         {
             _initatexit_m();
-            hj = true;
+            perProcessInitialized = true;
         }
 
         perProcessState = d.Progress.State.Completed;
@@ -162,7 +162,7 @@ internal partial class Module1
 
     internal static unsafe void _exit_callback()
     {
-        RunExitList(ref ia, ref ib, ref hz);
+        RunExitList(ref __onexitbegin_m, ref __onexitend_m, ref __exit_list_size);
     }
 
     internal static unsafe void _app_exit_callback()
@@ -203,14 +203,14 @@ internal partial class Module1
         }
     }
 
-    internal static unsafe void vp()
+    internal static unsafe void RunProcessExit()
     {
         // The default appdomain is this one, so OnDomainExit runs here.
-        if (hk)
+        if (initializedInDefaultDomain)
             OnDomainExit(null);
     }
 
-    internal static unsafe void wc(object value)
+    internal static unsafe void StoreLockObject(object value)
     {
         if (lockHandle == null)
         {
@@ -222,7 +222,7 @@ internal partial class Module1
         handle.Target = value;
     }
 
-    internal static object wd()
+    internal static object GetLockObject()
     {
         ValueType handle = GetLockHandle();
         if (handle == null)
@@ -230,7 +230,7 @@ internal partial class Module1
         return ((GCHandle)handle).Target;
     }
 
-    internal static unsafe void we()
+    internal static unsafe void FreeLockHandle()
     {
         ValueType handle = GetLockHandle();
         if (handle != null)
@@ -241,7 +241,7 @@ internal partial class Module1
     /// <summary>
     /// Destroys a facet node: the facet loses one reference, and is deleted when that was its last.
     /// </summary>
-    internal static unsafe void xg(std._Fac_node* node)
+    internal static unsafe void FacNodeDestroy(std._Fac_node* node)
     {
         delete(FacetRelease((std.locale.facet*)*(int*)((byte*)node + 4)));
     }

@@ -29,7 +29,7 @@ internal partial class Module1
     /// <summary>
     /// Milliseconds since the start count.
     /// </summary>
-    internal static unsafe double ajb(Zz.QpfTimer* timer)
+    internal static unsafe double QpfTimerElapsed(Zz.QpfTimer* timer)
     {
         _LARGE_INTEGER now;
         QueryPerformanceCounter(&now);

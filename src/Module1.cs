@@ -768,14 +768,14 @@ internal partial class Module1
     [return: MarshalAs(UnmanagedType.U1)]
     internal static bool HasPendingInitialization()
     {
-        return (uu() && !hj) ||
-               (uv() && !hl && __native_startup_state == __enative_startup_state.__uninitialized);
+        return (HasPerProcessInitialization() && !perProcessInitialized) ||
+               (HasNativeInitialization() && !nativeInitialized && __native_startup_state == __enative_startup_state.__uninitialized);
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
     internal static bool GetInitializedFlag()
     {
-        return hk;
+        return initializedInDefaultDomain;
     }
 
     internal static void ResetModuleInitialized()
@@ -816,7 +816,7 @@ internal partial class Module1
     internal static unsafe void InitializeDefaultDomain(d.LanguageSupport* languageSupport)
     {
         GcRootSet((g*)languageSupport, "The C++ module failed to load while attempting to initialize the default appdomain.\n");
-        uy();
+        CallInDefaultDomain();
     }
 
     [DebuggerStepThrough]
@@ -838,21 +838,21 @@ internal partial class Module1
     internal static unsafe int OnDomainExit(void* cookie)
     {
         _exit_callback();
-        hj = false;
-        if (hv)
+        perProcessInitialized = false;
+        if (nativeExitPending)
         {
             _cexit();
             __native_startup_state = __enative_startup_state.__uninitialized;
-            hv = false;
+            nativeExitPending = false;
         }
 
-        hl = false;
+        nativeInitialized = false;
         return 0;
     }
 
     /// <summary>
     /// Runs the exit callbacks at most once per module. The exchange makes the first unload win,
-    /// and only the caller that brings hm to zero goes on to call vp.
+    /// and only the caller that brings moduleCount to zero goes on to call RunProcessExit.
     /// </summary>
     [PrePrepareMethod]
     [ReliabilityContract(Consistency.WillNotCorruptState, Cer.Success)]
@@ -860,10 +860,10 @@ internal partial class Module1
     {
         if (moduleInitialized != 0 && Interlocked.Exchange(ref exitInvoked, 1) == 0)
         {
-            bool lastModule = Interlocked.Decrement(ref hm) == 0;
+            bool lastModule = Interlocked.Decrement(ref moduleCount) == 0;
             _app_exit_callback();
             if (lastModule)
-                vp();
+                RunProcessExit();
         }
     }
 
@@ -877,10 +877,10 @@ internal partial class Module1
     {
         try
         {
-            bool lastModule = Interlocked.Decrement(ref hm) == 0;
+            bool lastModule = Interlocked.Decrement(ref moduleCount) == 0;
             RunAppExitCallbacks();
             if (lastModule)
-                vp();
+                RunProcessExit();
         }
         catch (Exception cleanupError)
         {
@@ -909,22 +909,22 @@ internal partial class Module1
             GcRootSet((g*)languageSupport, "The C++ module failed to load.\n");
             RuntimeHelpers.PrepareConstrainedRegions();
             // The increment and the counted flag sit in the finally of an empty try, so a thread
-            // abort cannot land between them. counted then always matches whether hm was
+            // abort cannot land between them. counted then always matches whether moduleCount was
             // incremented.
             try
             {
             }
             finally
             {
-                Interlocked.Increment(ref hm);
+                Interlocked.Increment(ref moduleCount);
                 counted = true;
             }
 
-            vm(languageSupport);
+            RunInitializationSteps(languageSupport);
         }
         catch (Exception error)
         {
-            // Cleanup decrements hm, so it runs only when the increment took place.
+            // Cleanup decrements moduleCount, so it runs only when the increment took place.
             if (counted)
                 CleanupAfterFailure(languageSupport, error);
             ThrowLoadException(GcRootGet((g*)languageSupport), error);
@@ -1001,14 +1001,14 @@ internal partial class Module1
     internal static unsafe void SetLockObject(object value)
     {
         lockHandle = null;
-        wc(value);
+        StoreLockObject(value);
     }
 
     [DebuggerStepThrough]
     [return: MarshalAs(UnmanagedType.U1)]
     internal static bool IsLockInitialized()
     {
-        return wd() != null;
+        return GetLockObject() != null;
     }
 
     /// <summary>
@@ -1022,7 +1022,7 @@ internal partial class Module1
         {
             object lockObject = new object();
             lockHandle = null;
-            wc(lockObject);
+            StoreLockObject(lockObject);
             lockReferenceCount = 0;
         }
 
@@ -1032,22 +1032,22 @@ internal partial class Module1
     [DebuggerStepThrough]
     internal static void ReleaseLockReference()
     {
-        // Dropping the last reference calls we. An extra release drives the count below zero.
+        // Dropping the last reference calls FreeLockHandle. An extra release drives the count below zero.
         lockReferenceCount = lockReferenceCount - 1;
         if (lockReferenceCount == 0)
-            we();
+            FreeLockHandle();
     }
 
     [DebuggerStepThrough]
     internal static void EnterLock()
     {
-        Monitor.Enter(wd());
+        Monitor.Enter(GetLockObject());
     }
 
     [DebuggerStepThrough]
     internal static void ExitLock()
     {
-        Monitor.Exit(wd());
+        Monitor.Exit(GetLockObject());
     }
 
     /// <summary>
@@ -1061,7 +1061,7 @@ internal partial class Module1
         bool entered = false;
         if (IsLockInitialized())
         {
-            Monitor.Enter(wd());
+            Monitor.Enter(GetLockObject());
             entered = true;
         }
 
@@ -1075,7 +1075,7 @@ internal partial class Module1
         bool exited = false;
         if (IsLockInitialized())
         {
-            Monitor.Exit(wd());
+            Monitor.Exit(GetLockObject());
             exited = true;
         }
 
@@ -1095,7 +1095,7 @@ internal partial class Module1
     {
         lockReferenceCount = lockReferenceCount - 1;
         if (lockReferenceCount == 0)
-            we();
+            FreeLockHandle();
     }
 
     /// <summary>
@@ -1109,9 +1109,9 @@ internal partial class Module1
         if (InitializeLock())
         {
             IntPtr memory = Marshal.AllocHGlobal(32 * sizeof(delegate*<void>));
-            ia = (delegate*<void>*)_encode_pointer(memory.ToPointer());
-            ib = ia;
-            hz = 32u;
+            __onexitbegin_m = (delegate*<void>*)_encode_pointer(memory.ToPointer());
+            __onexitend_m = __onexitbegin_m;
+            __exit_list_size = 32u;
             result = 1;
         }
 
@@ -1170,7 +1170,7 @@ internal partial class Module1
     }
 
     /// <summary>
-    /// Frees every registered facet node under a lock of kind 0. The list head ka is advanced
+    /// Frees every registered facet node under a lock of kind 0. The list head _Fac_head is advanced
     /// before each node is deleted, so the list stays walkable.
     /// </summary>
     internal static unsafe void _Fac_tidy_m()
@@ -1190,10 +1190,10 @@ internal partial class Module1
                 locked = true;
             }
 
-            while (ka != null)
+            while (_Fac_head != null)
             {
-                std._Fac_node* node = ka;
-                ka = (std._Fac_node*)*(int*)ka;
+                std._Fac_node* node = _Fac_head;
+                _Fac_head = (std._Fac_node*)*(int*)_Fac_head;
                 FacNodeDelete(node, 1u);
             }
         }
@@ -1209,7 +1209,7 @@ internal partial class Module1
     /// </summary>
     internal static unsafe void* FacNodeDelete(std._Fac_node* node, uint flags)
     {
-        xg(node);
+        FacNodeDestroy(node);
         if ((flags & 1u) != 0u)
             delete((void*)node);
         return (void*)node;
@@ -1221,7 +1221,7 @@ internal partial class Module1
     /// </summary>
     internal static unsafe void FacetRegister(std.locale.facet* facet)
     {
-        if (ka == null)
+        if (_Fac_head == null)
             _AtModuleExit_m(&_Fac_tidy_m);
         // Each node is 8 bytes: the next pointer at 0 and the facet at 4.
         std._Fac_node* node = (std._Fac_node*)@new(8u);
@@ -1231,7 +1231,7 @@ internal partial class Module1
         {
             if (node != null)
             {
-                *(int*)node = (int)ka;
+                *(int*)node = (int)_Fac_head;
                 *(int*)((byte*)node + 4) = (int)facet;
                 result = node;
             }
@@ -1249,8 +1249,8 @@ internal partial class Module1
         }
 
         // If the allocation returned null, the head becomes null and the earlier nodes are no
-        // longer reachable from ka.
-        ka = result;
+        // longer reachable from _Fac_head.
+        _Fac_head = result;
     }
 
     [SpecialName]
@@ -2509,7 +2509,7 @@ internal partial class Module1
         // An invalid timer reads as 0 rather than failing.
         if (!QpfTimerIsValid(timer))
             return 0d;
-        return ajb(timer);
+        return QpfTimerElapsed(timer);
     }
 
     internal static unsafe double QpfTimerResolution(Zz.QpfTimer* timer)

@@ -21,9 +21,9 @@ public unsafe class StartTests
         Assert.Equal(d.Progress.State.Completed, Module1.initializationState);
         Assert.Equal(d.Progress.State.Completed, Module1.perProcessState);
         Assert.Equal(d.Progress.State.Completed, Module1.perAppDomainState);
-        Assert.True(Module1.hm >= 1);
+        Assert.True(Module1.moduleCount >= 1);
         Assert.Equal(__enative_startup_state.__initialized, Module1.__native_startup_state);
-        Assert.True(Module1.hz != 0u && Module1.__exit_list_size_app_domain != 0u);
+        Assert.True(Module1.__exit_list_size != 0u && Module1.__exit_list_size_app_domain != 0u);
         Assert.True(Module1.GetInitializedFlag());
         Assert.True(Module1.NeedsNativeInitialization());
         Assert.False(Module1.HasPendingInitialization());
@@ -39,17 +39,17 @@ public unsafe class StartTests
         Module1.OnDomainUnload(null, EventArgs.Empty);
         Module1.OnDomainUnload(null, EventArgs.Empty);
         Assert.Equal(new[] { 2, 1 }, ran);
-        Assert.Equal(0, Module1.hm);
-        Assert.False(Module1.hj);
-        Assert.False(Module1.hv);
+        Assert.Equal(0, Module1.moduleCount);
+        Assert.False(Module1.perProcessInitialized);
+        Assert.False(Module1.nativeExitPending);
         Assert.Equal(__enative_startup_state.__uninitialized, Module1.__native_startup_state);
-        Assert.Equal(0u, Module1.hz);
+        Assert.Equal(0u, Module1.__exit_list_size);
         // Both lists dropped their lock references, so the lock is gone.
         Assert.False(Module1.IsLockInitialized());
         Assert.False(Module1.TryEnterLock());
         Assert.False(Module1.TryExitLock());
         Native.Restart();
-        Assert.Equal(1, Module1.hm);
+        Assert.Equal(1, Module1.moduleCount);
         Assert.True(Module1.TryEnterLock());
         Assert.True(Module1.TryExitLock());
     }
@@ -87,7 +87,7 @@ public unsafe class StartTests
         d.LanguageSupport languageSupport;
         Module1.ConstructLanguageSupport(&languageSupport);
         Module1.CleanupAfterFailure(&languageSupport, null);
-        Assert.Equal(0, Module1.hm);
+        Assert.Equal(0, Module1.moduleCount);
         Assert.Equal(new[] { 1 }, ran);
         Module1.DestroyLanguageSupport(&languageSupport);
         Native.Restart();
@@ -124,7 +124,7 @@ public unsafe class StartTests
         Module1.FacetRegister(shared);
         Module1.FacetRegister(owned);
         Module1.OnDomainUnload(null, EventArgs.Empty);
-        Assert.True(Module1.ka == null);
+        Assert.True(Module1._Fac_head == null);
         Assert.Equal(1, *(int*)((byte*)shared + 4));
         // The owned facet was deleted: the allocator hands its block out again, after the nodes'.
         var reused = new List<IntPtr> { (IntPtr)Module1.@new(8u), (IntPtr)Module1.@new(8u), (IntPtr)Module1.@new(8u) };
