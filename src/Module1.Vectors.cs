@@ -6,7 +6,7 @@ internal partial class Module1
     /// The item vector's constructor: its aux at +0 points back at the vector, so that iterators
     /// can find their container; the aux allocator at +4 comes from the item allocator at +8.
     /// </summary>
-    internal static unsafe void adi(std.ew* vector)
+    internal static unsafe void ItemVectorConstruct(std.ew* vector)
     {
         AuxAllocatorFromItems((std.ff*)((byte*)vector + 4), (std.ey*)((byte*)vector + 8));
         std._Aux_cont* aux = AuxAllocatorAllocate((std.ff*)((byte*)vector + 4), 1u);
@@ -14,13 +14,13 @@ internal partial class Module1
         ItemVectorBuy(vector, 0u);
     }
 
-    internal static unsafe void adj(std.ew* vector)
+    internal static unsafe void ItemVectorDestroy(std.ew* vector)
     {
         ItemVectorTidy(vector);
         VectorValueDestroy((std.fb*)vector);
     }
 
-    internal static unsafe void adv(std.fe* value)
+    internal static unsafe void ItemContainerBaseDestroy(std.fe* value)
     {
         AuxAllocatorDeallocate((std.ff*)((byte*)value + 4), (std._Aux_cont*)*(int*)value, 1u);
     }
@@ -29,7 +29,7 @@ internal partial class Module1
     /// push_back: when the vector is full it grows by half its capacity, at least to one more than
     /// its size. The new item is made before the old block goes, as it may be one of its items.
     /// </summary>
-    internal static unsafe void adm(std.ew* vector, MsSccPrjItem* item)
+    internal static unsafe void ItemVectorPushBack(std.ew* vector, MsSccPrjItem* item)
     {
         std.ey* allocator = (std.ey*)((byte*)vector + 8);
         uint size = ItemVectorSize(vector);
@@ -41,7 +41,7 @@ internal partial class Module1
         }
 
         if (ItemVectorMaxSize(vector) - size < 1u)
-            aeb();
+            ItemVectorThrowTooLong();
         uint capacity = ItemVectorCapacity(vector);
         capacity = ItemVectorMaxSize(vector) - capacity / 2u < capacity ? 0u : capacity + capacity / 2u;
         if (capacity < size + 1u)
@@ -60,43 +60,43 @@ internal partial class Module1
         *(int*)((byte*)vector + 20) = (int)first + (int)capacity * 84;
     }
 
-    internal static void aeb()
+    internal static void ItemVectorThrowTooLong()
     {
         throw new ArgumentOutOfRangeException(null, "vector<T> too long");
     }
 
-    internal static void ahm()
+    internal static void CharVectorThrowTooLong()
     {
         throw new ArgumentOutOfRangeException(null, "vector<T> too long");
     }
 
-    internal static unsafe void aes(MsSccPrjItem* first, uint count, MsSccPrjItem* value, std.ey* allocator)
+    internal static unsafe void FillItemsUninitialized(MsSccPrjItem* first, uint count, MsSccPrjItem* value, std.ey* allocator)
     {
         for (; count > 0u; count--, first = (MsSccPrjItem*)((byte*)first + 84))
             ItemAllocatorConstructItem(allocator, first, value);
     }
 
-    internal static unsafe void aet(MsSccPrjItem* first, MsSccPrjItem* last, std.ey* allocator)
+    internal static unsafe void DestroyItemRange(MsSccPrjItem* first, MsSccPrjItem* last, std.ey* allocator)
     {
         DestroyItemRange(first, last, allocator, ItemPtrCategory(&first, &last));
     }
 
-    internal static unsafe MsSccPrjItem* aey(uint count, MsSccPrjItem* type)
+    internal static unsafe MsSccPrjItem* AllocateItems(uint count, MsSccPrjItem* type)
     {
         return (MsSccPrjItem*)@new(count * 84u);
     }
 
-    internal static unsafe std._Aux_cont* aez(uint count, std._Aux_cont* type)
+    internal static unsafe std._Aux_cont* AllocateAux(uint count, std._Aux_cont* type)
     {
         return (std._Aux_cont*)@new(count * 4u);
     }
 
-    internal static unsafe MsSccPrjItem* afc(MsSccPrjItem* first, MsSccPrjItem* last, MsSccPrjItem* destination, std.ey* allocator)
+    internal static unsafe MsSccPrjItem* MoveItemsUninitialized(MsSccPrjItem* first, MsSccPrjItem* last, MsSccPrjItem* destination, std.ey* allocator)
     {
         return MoveItemsUninitialized(first, last, destination, allocator, ItemMoveCategory(&first), new std._Range_checked_iterator_tag());
     }
 
-    internal static unsafe MsSccPrjItem* afq(MsSccPrjItem* first, MsSccPrjItem* last, MsSccPrjItem* destination, std.ey* allocator)
+    internal static unsafe MsSccPrjItem* CopyItemsUninitialized(MsSccPrjItem* first, MsSccPrjItem* last, MsSccPrjItem* destination, std.ey* allocator)
     {
         for (; first != last; first = (MsSccPrjItem*)((byte*)first + 84), destination = (MsSccPrjItem*)((byte*)destination + 84))
             ItemAllocatorConstructItem(allocator, destination, first);
@@ -106,7 +106,7 @@ internal partial class Module1
     /// <summary>
     /// Copy-constructs an item in place: its three strings at 0, 28 and 56.
     /// </summary>
-    internal static unsafe void afn(MsSccPrjItem* pointer, MsSccPrjItem* value)
+    internal static unsafe void ConstructItem(MsSccPrjItem* pointer, MsSccPrjItem* value)
     {
         MsSccPrjItem* item = (MsSccPrjItem*)@new(84u, pointer);
         StringConstruct((std.ae*)item, (std.ae*)value);
@@ -122,7 +122,7 @@ internal partial class Module1
         return item;
     }
 
-    internal static unsafe void ys(MsSccPrjItem* item)
+    internal static unsafe void MsSccPrjItemDestroy(MsSccPrjItem* item)
     {
         StringDestroy((std.ae*)((byte*)item + 56));
         StringDestroy((std.ae*)((byte*)item + 28));
@@ -132,7 +132,7 @@ internal partial class Module1
     /// <summary>
     /// An iterator's container, through the aux at +0; null when it has none.
     /// </summary>
-    internal static unsafe std._Container_base_aux* afu(std._Iterator_base_aux* iterator)
+    internal static unsafe std._Container_base_aux* IteratorBaseAuxGetContainer(std._Iterator_base_aux* iterator)
     {
         if (*(int*)iterator == 0)
             return null;
@@ -158,22 +158,22 @@ internal partial class Module1
         CharVectorValueDestroy((std.fp*)vector);
     }
 
-    internal static unsafe void ahc(std.fr* value)
+    internal static unsafe void CharContainerBaseDestroy(std.fr* value)
     {
         AuxAllocatorDeallocate((std.ff*)((byte*)value + 4), (std._Aux_cont*)*(int*)value, 1u);
     }
 
-    internal static unsafe void aho(sbyte* first, sbyte* last, std.az* allocator)
+    internal static unsafe void DestroyCharRange(sbyte* first, sbyte* last, std.az* allocator)
     {
         DestroyCharRange(first, last, allocator, CharPtrCategory(&first, &last));
     }
 
-    internal static unsafe void ahp(sbyte* first, uint count, sbyte* value, std.az* allocator)
+    internal static unsafe void FillCharsUninitialized(sbyte* first, uint count, sbyte* value, std.az* allocator)
     {
         FillCharsUninitialized(first, count, value, allocator, CharPtrCategory(&first, &first), new std._Range_checked_iterator_tag());
     }
 
-    internal static unsafe void aic(sbyte* first, uint count, sbyte* value)
+    internal static unsafe void FillChars(sbyte* first, uint count, sbyte* value)
     {
         FillChars(first, count, value, new std._Range_checked_iterator_tag());
     }

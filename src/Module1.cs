@@ -1732,13 +1732,13 @@ internal partial class Module1
 
     internal static unsafe MsSccPrj* MsSccPrjConstruct(MsSccPrj* project)
     {
-        adi((std.ew*)project);
+        ItemVectorConstruct((std.ew*)project);
         return project;
     }
 
     internal static unsafe void MsSccPrjDestroy(MsSccPrj* project)
     {
-        adj((std.ew*)project);
+        ItemVectorDestroy((std.ew*)project);
     }
 
     internal static unsafe std.ew* MsSccPrjItems(MsSccPrj* project)
@@ -1760,7 +1760,7 @@ internal partial class Module1
                 return;
         }
 
-        adm((std.ew*)project, item);
+        ItemVectorPushBack((std.ew*)project, item);
     }
 
     /// <summary>
@@ -1791,7 +1791,7 @@ internal partial class Module1
 
     internal static unsafe void VectorValueDestroy(std.fb* value)
     {
-        adv((std.fe*)value);
+        ItemContainerBaseDestroy((std.fe*)value);
     }
 
     internal static unsafe uint ItemVectorCapacity(std.ew* vector)
@@ -1824,7 +1824,7 @@ internal partial class Module1
         // the allocator.
         if (ItemVectorMaxSize(vector) < capacity)
         {
-            aeb();
+            ItemVectorThrowTooLong();
         }
         else
         {
@@ -1856,7 +1856,7 @@ internal partial class Module1
 
     internal static unsafe MsSccPrjItem* ItemVectorFill(std.ew* vector, MsSccPrjItem* pointer, uint count, MsSccPrjItem* value)
     {
-        aes(pointer, count, value, (std.ey*)((byte*)vector + 8));
+        FillItemsUninitialized(pointer, count, value, (std.ey*)((byte*)vector + 8));
         return (MsSccPrjItem*)((byte*)pointer + (int)(count * 84u));
     }
 
@@ -1884,7 +1884,7 @@ internal partial class Module1
 
     internal static unsafe void ItemVectorDestroyRange(std.ew* vector, MsSccPrjItem* first, MsSccPrjItem* last)
     {
-        aet(first, last, (std.ey*)((byte*)vector + 8));
+        DestroyItemRange(first, last, (std.ey*)((byte*)vector + 8));
     }
 
     /// <summary>
@@ -1897,7 +1897,7 @@ internal partial class Module1
 
     internal static unsafe MsSccPrjItem* ItemAllocatorAllocate(std.ey* allocator, uint count)
     {
-        return aey(count, null);
+        return AllocateItems(count, null);
     }
 
     internal static unsafe void AuxAllocatorDeallocate(std.ff* allocator, std._Aux_cont* pointer, uint count)
@@ -1933,7 +1933,7 @@ internal partial class Module1
 
     internal static unsafe std._Aux_cont* AuxAllocatorAllocate(std.ff* allocator, uint count)
     {
-        return aez(count, null);
+        return AllocateAux(count, null);
     }
 
     internal static unsafe std.fd* ItemIteratorAdvance(std.fd* iterator, int offset)
@@ -1973,8 +1973,8 @@ internal partial class Module1
             _invalid_parameter_noinfo();
         // Moving the iterator is allowed anywhere within [begin, end] of its container, end
         // included. Offsets count items, so each step moves 84 bytes.
-        if ((uint)(*(int*)((byte*)iterator + 4) + offset * 84) > (uint)*(int*)((byte*)afu((std._Iterator_base_aux*)iterator) + 16) ||
-            (uint)(*(int*)((byte*)iterator + 4) + offset * 84) < (uint)*(int*)((byte*)afu((std._Iterator_base_aux*)iterator) + 12))
+        if ((uint)(*(int*)((byte*)iterator + 4) + offset * 84) > (uint)*(int*)((byte*)IteratorBaseAuxGetContainer((std._Iterator_base_aux*)iterator) + 16) ||
+            (uint)(*(int*)((byte*)iterator + 4) + offset * 84) < (uint)*(int*)((byte*)IteratorBaseAuxGetContainer((std._Iterator_base_aux*)iterator) + 12))
             _invalid_parameter_noinfo();
         *(int*)((byte*)iterator + 4) = *(int*)((byte*)iterator + 4) + offset * 84;
         return iterator;
@@ -1982,7 +1982,7 @@ internal partial class Module1
 
     internal static unsafe MsSccPrjItem* ItemVectorMove(std.ew* vector, MsSccPrjItem* first, MsSccPrjItem* last, MsSccPrjItem* destination)
     {
-        return afc(first, last, destination, (std.ey*)((byte*)vector + 8));
+        return MoveItemsUninitialized(first, last, destination, (std.ey*)((byte*)vector + 8));
     }
 
     internal static unsafe std.ff* AuxAllocatorFromItems(std.ff* target, std.ey* source)
@@ -2038,7 +2038,7 @@ internal partial class Module1
 
     internal static unsafe void ItemAllocatorConstructItem(std.ey* allocator, MsSccPrjItem* pointer, MsSccPrjItem* value)
     {
-        afn(pointer, value);
+        ConstructItem(pointer, value);
     }
 
     internal static unsafe void ItemAllocatorDestroyItem(std.ey* allocator, MsSccPrjItem* pointer)
@@ -2049,7 +2049,7 @@ internal partial class Module1
     internal static unsafe MsSccPrjItem* MoveItemsUninitialized(MsSccPrjItem* first, MsSccPrjItem* last, MsSccPrjItem* destination, std.ey* allocator,
                                                                 std._Undefined_move_tag moveCategory, std._Range_checked_iterator_tag rangeCategory)
     {
-        return afq(first, last, destination, allocator);
+        return CopyItemsUninitialized(first, last, destination, allocator);
     }
 
     internal static unsafe MsSccPrjItem* GetUncheckedItem(MsSccPrjItem** iterator, std._Unchanged_checked_iterator_base_type_tag category)
@@ -2064,7 +2064,7 @@ internal partial class Module1
 
     internal static unsafe void* MsSccPrjItemDelete(MsSccPrjItem* item, uint flags)
     {
-        ys(item);
+        MsSccPrjItemDestroy(item);
         if ((flags & 1u) != 0u)
             delete((void*)item);
         return (void*)item;
@@ -2177,7 +2177,7 @@ internal partial class Module1
 
     internal static unsafe void CharVectorValueDestroy(std.fp* value)
     {
-        ahc((std.fr*)value);
+        CharContainerBaseDestroy((std.fr*)value);
     }
 
     internal static unsafe void CharVectorTidy(std.fo* vector)
@@ -2214,7 +2214,7 @@ internal partial class Module1
             return false;
         if (CharVectorMaxSize(vector) < capacity)
         {
-            ahm();
+            CharVectorThrowTooLong();
         }
         else
         {
@@ -2228,12 +2228,12 @@ internal partial class Module1
 
     internal static unsafe void CharVectorDestroyRange(std.fo* vector, sbyte* first, sbyte* last)
     {
-        aho(first, last, (std.az*)((byte*)vector + 8));
+        DestroyCharRange(first, last, (std.az*)((byte*)vector + 8));
     }
 
     internal static unsafe sbyte* CharVectorFill(std.fo* vector, sbyte* pointer, uint count, sbyte* value)
     {
-        ahp(pointer, count, value, (std.az*)((byte*)vector + 8));
+        FillCharsUninitialized(pointer, count, value, (std.az*)((byte*)vector + 8));
         return pointer + (int)count;
     }
 
@@ -2291,7 +2291,7 @@ internal partial class Module1
     internal static unsafe void FillCharsUninitialized(sbyte* first, uint count, sbyte* value, std.az* allocator,
                                                        std._Scalar_ptr_iterator_tag pointerCategory, std._Range_checked_iterator_tag rangeCategory)
     {
-        aic(first, count, value);
+        FillChars(first, count, value);
     }
 
     internal static unsafe sbyte* CharIteratorDereference(std.fn* iterator)
@@ -2317,7 +2317,7 @@ internal partial class Module1
             _invalid_parameter_noinfo();
         // The end position cannot be dereferenced or incremented past. Only positions strictly
         // below end are allowed.
-        if ((uint)*(int*)((byte*)iterator + 4) >= (uint)*(int*)((byte*)afu((std._Iterator_base_aux*)iterator) + 16))
+        if ((uint)*(int*)((byte*)iterator + 4) >= (uint)*(int*)((byte*)IteratorBaseAuxGetContainer((std._Iterator_base_aux*)iterator) + 16))
             _invalid_parameter_noinfo();
         return (sbyte*)*(int*)((byte*)iterator + 4);
     }
@@ -2326,7 +2326,7 @@ internal partial class Module1
     {
         if (!IteratorBaseAuxHasContainer((std._Iterator_base_aux*)iterator))
             _invalid_parameter_noinfo();
-        if ((uint)*(int*)((byte*)iterator + 4) >= (uint)*(int*)((byte*)afu((std._Iterator_base_aux*)iterator) + 16))
+        if ((uint)*(int*)((byte*)iterator + 4) >= (uint)*(int*)((byte*)IteratorBaseAuxGetContainer((std._Iterator_base_aux*)iterator) + 16))
             _invalid_parameter_noinfo();
         *(int*)((byte*)iterator + 4) = *(int*)((byte*)iterator + 4) + 1;
         return iterator;
