@@ -48,10 +48,10 @@ internal static class Example
         Module1.MutexLockerConstruct(&locker, mutex, uint.MaxValue);
 
         // out | app: standard output, written at its end.
-        std.ex* file = Module1.FileBufConstruct((std.ex*)Module1.@new((uint)sizeof(std.ex)));
+        std.filebuf* file = Module1.FileBufConstruct((std.filebuf*)Module1.@new((uint)sizeof(std.filebuf)));
         std.ae* fileName = NewString("/dev/stdout");
         Module1.FileBufOpen(file, Module1.StringCStr(fileName), 0x2 | 0x8, 0x40, 0);
-        std.ao* stream = Module1.OStreamConstruct((std.ao*)Module1.@new((uint)sizeof(std.ao)), (std.aq*)file);
+        std.ostream* stream = Module1.OStreamConstruct((std.ostream*)Module1.@new((uint)sizeof(std.ostream)), (std.streambuf*)file);
         std.ae* format = NewString("%s\n");
         for (uint index = 0u; index < count; index++)
         {

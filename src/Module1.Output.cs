@@ -8,27 +8,27 @@ internal partial class Module1
     [DllImport("win32", EntryPoint = "FileBufConstruct", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe std.ex* FileBufConstruct(std.ex* file);
+    public static extern unsafe std.filebuf* FileBufConstruct(std.filebuf* file);
 
     [DllImport("win32", EntryPoint = "OStreamConstruct", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe std.ao* OStreamConstruct(std.ao* stream, std.aq* buffer);
+    public static extern unsafe std.ostream* OStreamConstruct(std.ostream* stream, std.streambuf* buffer);
 
     /// <summary>
     /// Inserts a C string as operator&lt;&lt; does: padded to the stream's width with its fill, on the
     /// left unless the adjust field (0x1C0) says left (0x40). A buffer that takes less than it is
     /// given sets badbit (4). A stream that is not good gets nothing.
     /// </summary>
-    internal static unsafe std.ao* OStreamWriteCStr(std.ao* @out, sbyte* text)
+    internal static unsafe std.ostream* OStreamWriteCStr(std.ostream* @out, sbyte* text)
     {
-        std.ap* ios = (std.ap*)@out;
+        std.ios* ios = (std.ios*)@out;
         if (!IosGood((std.ios_base*)ios))
             return @out;
         int length = (int)CharTraitsLength(text);
         int padding = IosWidth((std.ios_base*)ios) <= length ? 0 : IosWidth((std.ios_base*)ios) - length;
         int state = 0;
-        std.aq* buffer = IosRdbuf(ios);
+        std.streambuf* buffer = IosRdbuf(ios);
         if ((IosFlags((std.ios_base*)ios) & 0x1C0) != 0x40)
         {
             for (; state == 0 && padding > 0; padding--)

@@ -210,12 +210,12 @@ internal partial class Module1
     [DllImport("win32", EntryPoint = "IosFill", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe sbyte IosFill(std.ap* ios);
+    public static extern unsafe sbyte IosFill(std.ios* ios);
 
     [DllImport("win32", EntryPoint = "IosFillSet", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe sbyte IosFill(std.ap* ios, sbyte fill);
+    public static extern unsafe sbyte IosFill(std.ios* ios, sbyte fill);
 
     [DllImport("win32", EntryPoint = "LogicErrorConstruct", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
@@ -225,7 +225,7 @@ internal partial class Module1
     [DllImport("win32", EntryPoint = "StreamBufPutN", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe int StreamBufPutN(std.aq* buffer, sbyte* text, int count);
+    public static extern unsafe int StreamBufPutN(std.streambuf* buffer, sbyte* text, int count);
 
     [DllImport("win32", EntryPoint = "LogicErrorMessage", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
@@ -235,12 +235,12 @@ internal partial class Module1
     [DllImport("win32", EntryPoint = "OStreamWriteInt", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe std.ao* OStreamWriteInt(std.ao* stream, int value);
+    public static extern unsafe std.ostream* OStreamWriteInt(std.ostream* stream, int value);
 
     [DllImport("win32", EntryPoint = "OStreamWriteLong", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe std.ao* OStreamWriteLong(std.ao* stream, int value);
+    public static extern unsafe std.ostream* OStreamWriteLong(std.ostream* stream, int value);
 
     [DllImport("win32", EntryPoint = "memcpy", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
@@ -311,12 +311,12 @@ internal partial class Module1
     [DllImport("win32", EntryPoint = "StreamBufLock", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe void StreamBufLock(std.aq* buffer);
+    public static extern unsafe void StreamBufLock(std.streambuf* buffer);
 
     [DllImport("win32", EntryPoint = "IosTie", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe std.ao* IosTie(std.ap* ios);
+    public static extern unsafe std.ostream* IosTie(std.ios* ios);
 
     [DllImport("win32", EntryPoint = "IosGood", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
@@ -327,7 +327,7 @@ internal partial class Module1
     [DllImport("win32", EntryPoint = "StreamBufUnlock", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe void StreamBufUnlock(std.aq* buffer);
+    public static extern unsafe void StreamBufUnlock(std.streambuf* buffer);
 
     [DllImport("win32", EntryPoint = "UncaughtException", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
@@ -338,7 +338,7 @@ internal partial class Module1
     [DllImport("win32", EntryPoint = "OStreamSuffix", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe void OStreamSuffix(std.ao* stream);
+    public static extern unsafe void OStreamSuffix(std.ostream* stream);
 
     [DllImport("win32", EntryPoint = "CompareInts", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
@@ -349,7 +349,7 @@ internal partial class Module1
     [DllImport("win32", EntryPoint = "StreamBufPutC", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe int StreamBufPutC(std.aq* buffer, sbyte value);
+    public static extern unsafe int StreamBufPutC(std.streambuf* buffer, sbyte value);
 
     [DllImport("win32", EntryPoint = "EndOfFile", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
@@ -359,7 +359,7 @@ internal partial class Module1
     [DllImport("win32", EntryPoint = "IosRdbuf", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe std.aq* IosRdbuf(std.ap* ios);
+    public static extern unsafe std.streambuf* IosRdbuf(std.ios* ios);
 
     [DllImport("win32", EntryPoint = "strlen", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
@@ -409,12 +409,12 @@ internal partial class Module1
     [DllImport("win32", EntryPoint = "IosClear", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe void IosClear(std.ap* ios, int state, [MarshalAs(UnmanagedType.U1)] bool reraise);
+    public static extern unsafe void IosClear(std.ios* ios, int state, [MarshalAs(UnmanagedType.U1)] bool reraise);
 
     [DllImport("win32", EntryPoint = "OStreamFlush", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe std.ao* OStreamFlush(std.ao* stream);
+    public static extern unsafe std.ostream* OStreamFlush(std.ostream* stream);
 
     [DllImport("win32", EntryPoint = "strcpy", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
@@ -479,23 +479,23 @@ internal partial class Module1
     [DllImport("win32", EntryPoint = "FileBufOpen", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe std.ex* FileBufOpen(std.ex* file, sbyte* fileName, int mode, int protection, int flags);
+    public static extern unsafe std.filebuf* FileBufOpen(std.filebuf* file, sbyte* fileName, int mode, int protection, int flags);
 
     [DllImport("win32", EntryPoint = "FileBufIsOpen", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     [return: MarshalAs(UnmanagedType.U1)]
-    public static extern unsafe bool FileBufIsOpen(std.ex* file);
+    public static extern unsafe bool FileBufIsOpen(std.filebuf* file);
 
     [DllImport("win32", EntryPoint = "FileBufClose", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe void FileBufClose(std.ex* file);
+    public static extern unsafe void FileBufClose(std.filebuf* file);
 
     [DllImport("win32", EntryPoint = "OStreamWriteUInt", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe std.ao* OStreamWriteUInt(std.ao* stream, uint value);
+    public static extern unsafe std.ostream* OStreamWriteUInt(std.ostream* stream, uint value);
 
     [DllImport("win32", EntryPoint = "StringEquals", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
@@ -511,7 +511,7 @@ internal partial class Module1
     [DllImport("win32", EntryPoint = "FileBufDestroy", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe void FileBufDestroy(std.ex* file);
+    public static extern unsafe void FileBufDestroy(std.filebuf* file);
 
     [DllImport("win32", EntryPoint = "StringConcat", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
@@ -521,7 +521,7 @@ internal partial class Module1
     [DllImport("win32", EntryPoint = "OStreamWriteString", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe std.ao* OStreamWriteString(std.ao* stream, std.ae* text);
+    public static extern unsafe std.ostream* OStreamWriteString(std.ostream* stream, std.ae* text);
 
     [DllImport("win32", EntryPoint = "ExceptionConstructEmpty", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
@@ -1322,7 +1322,7 @@ internal partial class Module1
     /// writable copy, never a literal. For "a%%b%d" the first call writes "a%" and then "b", and
     /// returns a pointer to the 'd'.
     /// </summary>
-    internal static unsafe sbyte* outToFirstMarker(std.ao* @out, sbyte* str)
+    internal static unsafe sbyte* outToFirstMarker(std.ostream* @out, sbyte* str)
     {
         sbyte* segment = str;
         while (*str != 0)
@@ -1424,7 +1424,7 @@ internal partial class Module1
         return (sbyte*)*(int*)charBuf;
     }
 
-    internal static unsafe void outRemaining(std.ao* @out, sbyte* next)
+    internal static unsafe void outRemaining(std.ostream* @out, sbyte* next)
     {
         if (next != null)
             OStreamWriteCStr(@out, next);
@@ -1695,7 +1695,7 @@ internal partial class Module1
     /// was made.
     /// </summary>
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static unsafe bool SentryIsOk(std.ao.sentry* sentry)
+    internal static unsafe bool SentryIsOk(std.ostream.sentry* sentry)
     {
         return *((byte*)sentry + 4) != 0;
     }

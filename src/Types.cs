@@ -191,23 +191,23 @@ namespace std
     // The stream types are the stand-in's: an ostream is its ios part (state, flags, width,
     // precision, fill, buffer), and a file buffer holds its C file.
     [StructLayout(LayoutKind.Sequential, Size = 32)]
-    internal struct ao
+    internal struct ostream
     {
         [StructLayout(LayoutKind.Sequential, Size = 8)]
         internal struct sentry { }
     }
 
     [StructLayout(LayoutKind.Sequential, Size = 32)]
-    internal struct ap { }
+    internal struct ios { }
 
     [StructLayout(LayoutKind.Sequential, Size = 32)]
     internal struct ios_base { }
 
     [StructLayout(LayoutKind.Sequential, Size = 8)]
-    internal struct aq { }
+    internal struct streambuf { }
 
     [StructLayout(LayoutKind.Sequential, Size = 8)]
-    internal struct ex { }
+    internal struct filebuf { }
 
     internal struct ey { }
 

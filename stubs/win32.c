@@ -216,7 +216,7 @@ typedef struct { int32_t state, flags, width, precision; char fill; filebuf *buf
 enum { GOODBIT = 0, BADBIT = 4, SKIPWS = 0x1, DEC = 0x200 };
 enum { IN = 0x1, OUT = 0x2, ATE = 0x4, APP = 0x8, TRUNC = 0x10, BINARY = 0x20 };
 
-_Static_assert(sizeof(ostream) == 32 && sizeof(filebuf) == 8, "the module's std.ao and std.ex sizes");
+_Static_assert(sizeof(ostream) == 32 && sizeof(filebuf) == 8, "the module's std.ostream and std.filebuf sizes");
 
 filebuf *FileBufConstruct(filebuf *buffer)
 {

@@ -8,17 +8,17 @@ public unsafe class OutputTests
     private const int Left = 0x40;
     private const int AdjustField = 0x1C0;
 
-    private static std.ao* OpenStream(out string path, std.ex** file)
+    private static std.ostream* OpenStream(out string path, std.filebuf** file)
     {
         path = Path.GetTempFileName();
-        *file = Module1.FileBufConstruct((std.ex*)Module1.@new((uint)sizeof(std.ex)));
+        *file = Module1.FileBufConstruct((std.filebuf*)Module1.@new((uint)sizeof(std.filebuf)));
         std.ae* name = Native.NewString(path);
         Assert.True(Module1.FileBufOpen(*file, Module1.StringCStr(name), Out, 0x40, 0) != null);
         Native.DeleteString(name);
-        return Module1.OStreamConstruct((std.ao*)Module1.@new((uint)sizeof(std.ao)), (std.aq*)*file);
+        return Module1.OStreamConstruct((std.ostream*)Module1.@new((uint)sizeof(std.ostream)), (std.streambuf*)*file);
     }
 
-    private static void Close(std.ao* stream, std.ex* file)
+    private static void Close(std.ostream* stream, std.filebuf* file)
     {
         Module1.OStreamFlush(stream);
         Module1.delete(stream);
@@ -26,7 +26,7 @@ public unsafe class OutputTests
         Module1.delete(file);
     }
 
-    private static string CloseAndRead(std.ao* stream, std.ex* file, string path)
+    private static string CloseAndRead(std.ostream* stream, std.filebuf* file, string path)
     {
         Close(stream, file);
         string text = File.ReadAllText(path);
@@ -37,14 +37,14 @@ public unsafe class OutputTests
     /// <summary>
     /// Writes the format with one argument at its marker, as a host does.
     /// </summary>
-    private static void WriteFormatted(std.ao* stream, std.ae* format, sbyte* escape, int addFlags, string argument)
+    private static void WriteFormatted(std.ostream* stream, std.ae* format, sbyte* escape, int addFlags, string argument)
     {
         CharBuf buffer;
         Module1.CharBufConstruct(&buffer, format);
         sbyte* next = Module1.outToFirstMarker(stream, Module1.CharBufGet(&buffer));
         sbyte fill = 0;
         Module1.changeEscFillChar(&fill, escape);
-        Module1.IosFill((std.ap*)stream, fill);
+        Module1.IosFill((std.ios*)stream, fill);
         int flags = Module1.IosFlags((std.ios_base*)stream);
         Module1.setFlags(&flags, addFlags, AdjustField);
         Module1.IosFlags((std.ios_base*)stream, flags);
@@ -59,8 +59,8 @@ public unsafe class OutputTests
     [Fact]
     public void FormattedOutputReachesTheFilePadded()
     {
-        std.ex* file;
-        std.ao* stream = OpenStream(out string path, &file);
+        std.filebuf* file;
+        std.ostream* stream = OpenStream(out string path, &file);
         std.ae* format = Native.NewString("a%%b%d tail\n");
         std.ae* escape = Native.NewString("\\*");
         WriteFormatted(stream, format, Module1.StringCStr(escape), 0, "42");
@@ -74,8 +74,8 @@ public unsafe class OutputTests
     [Fact]
     public void MarkersAtTheEdgesOfASegment()
     {
-        std.ex* file;
-        std.ao* stream = OpenStream(out string path, &file);
+        std.filebuf* file;
+        std.ostream* stream = OpenStream(out string path, &file);
         std.ae* leading = Native.NewString("%s");
         std.ae* trailing = Native.NewString("50%");
         CharBuf buffer;
@@ -107,8 +107,8 @@ public unsafe class OutputTests
     [Fact]
     public void AStreamWhoseBufferTakesNothingGoesBad()
     {
-        std.ex* file = Module1.FileBufConstruct((std.ex*)Module1.@new((uint)sizeof(std.ex)));
-        std.ao* stream = Module1.OStreamConstruct((std.ao*)Module1.@new((uint)sizeof(std.ao)), (std.aq*)file);
+        std.filebuf* file = Module1.FileBufConstruct((std.filebuf*)Module1.@new((uint)sizeof(std.filebuf)));
+        std.ostream* stream = Module1.OStreamConstruct((std.ostream*)Module1.@new((uint)sizeof(std.ostream)), (std.streambuf*)file);
         std.ae* text = Native.NewString("lost");
         Module1.IosWidth((std.ios_base*)stream, 9);
         Module1.OStreamWriteCStr(stream, Module1.StringCStr(text));
