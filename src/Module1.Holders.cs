@@ -5,7 +5,7 @@ internal partial class Module1
     /// </summary>
     internal static unsafe void SccContextDestroy(SccContext* context)
     {
-        AutoHandleReset((msclr.dw*)context, null);
+        AutoHandleReset((msclr.auto_handle*)context, null);
         HandleRootDestroy((dx*)context);
     }
 }

@@ -1608,18 +1608,18 @@ internal partial class Module1
         return pointer;
     }
 
-    internal static unsafe msclr.dw* AutoHandleConstruct(msclr.dw* handle, HgSccHelper.HgScc target)
+    internal static unsafe msclr.auto_handle* AutoHandleConstruct(msclr.auto_handle* handle, HgSccHelper.HgScc target)
     {
         HandleRootConstruct((dx*)handle, target);
         return handle;
     }
 
-    internal static unsafe HgSccHelper.HgScc AutoHandleGet(msclr.dw* handle)
+    internal static unsafe HgSccHelper.HgScc AutoHandleGet(msclr.auto_handle* handle)
     {
         return HandleRootGet((dx*)handle);
     }
 
-    internal static unsafe string AutoHandleToSafeBool(msclr.dw* handle)
+    internal static unsafe string AutoHandleToSafeBool(msclr.auto_handle* handle)
     {
         if (AutoHandleIsValid(handle))
             return msclr._detail_class._safe_true;
@@ -1630,7 +1630,7 @@ internal partial class Module1
     /// Disposes the current target only when a different object replaces it. Resetting to the same
     /// object keeps it alive.
     /// </summary>
-    internal static unsafe void AutoHandleReset(msclr.dw* handle, HgSccHelper.HgScc newTarget)
+    internal static unsafe void AutoHandleReset(msclr.auto_handle* handle, HgSccHelper.HgScc newTarget)
     {
         if ((object)HandleRootGet((dx*)handle) != (object)newTarget)
         {
@@ -1646,7 +1646,7 @@ internal partial class Module1
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static unsafe bool AutoHandleIsValid(msclr.dw* handle)
+    internal static unsafe bool AutoHandleIsValid(msclr.auto_handle* handle)
     {
         return (object)HandleRootGet((dx*)handle) != null;
     }

@@ -81,7 +81,7 @@ namespace d
 namespace msclr
 {
     [StructLayout(LayoutKind.Sequential, Size = 4)]
-    internal struct dw { }
+    internal struct auto_handle { }
 
     internal static class _detail_class
     {

@@ -14,7 +14,7 @@ public unsafe class HolderTests
     {
         var first = new Counted();
         var second = new Counted();
-        msclr.dw handle;
+        msclr.auto_handle handle;
         Module1.AutoHandleConstruct(&handle, first);
         Module1.AutoHandleReset(&handle, second);
         Module1.AutoHandleReset(&handle, second);
@@ -32,7 +32,7 @@ public unsafe class HolderTests
     {
         var scc = new Counted();
         SccContext* context = (SccContext*)Module1.@new((uint)sizeof(SccContext));
-        Module1.AutoHandleConstruct((msclr.dw*)context, scc);
+        Module1.AutoHandleConstruct((msclr.auto_handle*)context, scc);
         Module1.SccContextDelete(context, 1u);
         Assert.Equal(1, scc.disposals);
     }
