@@ -7,7 +7,7 @@ internal static unsafe class Native
     {
         byte[] text = Encoding.GetEncoding(28591).GetBytes(value);
         fixed (byte* bytes = text)
-            return Module1.StringConstruct((std.ae*)Module1.@new(28u), (sbyte*)bytes, (uint)text.Length);
+            return Module1.StringConstruct((std.ae*)Module1.@new((uint)sizeof(std.ae)), (sbyte*)bytes, (uint)text.Length);
     }
 
     internal static void DeleteString(std.ae* text)

@@ -117,8 +117,8 @@ public unsafe class StartTests
     [Fact]
     public void UnloadReleasesRegisteredFacets()
     {
-        std.locale.facet* shared = (std.locale.facet*)Module1.@new(8u);
-        std.locale.facet* owned = (std.locale.facet*)Module1.@new(8u);
+        std.locale.facet* shared = (std.locale.facet*)Module1.@new((uint)sizeof(std.locale.facet));
+        std.locale.facet* owned = (std.locale.facet*)Module1.@new((uint)sizeof(std.locale.facet));
         *(int*)((byte*)shared + 4) = 2;
         *(int*)((byte*)owned + 4) = 1;
         Module1.FacetRegister(shared);

@@ -42,7 +42,7 @@ public unsafe class TextTests
     [Fact]
     public void ErrorsGiveTheirMessage()
     {
-        byte* error = (byte*)Module1.@new(40u);
+        byte* error = (byte*)Module1.@new((uint)sizeof(std.logic_error));
         std.ae* message = Native.NewString("boom");
         Module1.StringConstruct((std.ae*)(error + 12), message);
         Native.DeleteString(message);
@@ -63,7 +63,7 @@ public unsafe class TextTests
     [Fact]
     public void BstrCopiesShareTheirData()
     {
-        byte* data = (byte*)Module1.@new(12u);
+        byte* data = (byte*)Module1.@new((uint)sizeof(_bstr_t.Data_t));
         *(int*)(data + 8) = 1;
         _bstr_t source;
         _bstr_t copy;
